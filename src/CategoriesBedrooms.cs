@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Craigslist
+{
+    public static class CategoriesBedrooms
+    {
+        private static IEnumerable<Category> Items;
+        private static IList<IList<string>> itemsList = null;
+
+        /// <summary>
+        /// Load is an iterator, so Items caches only the lazy sequence. Each enumeration builds new
+        /// Category objects, but the CSV is read only once.
+        /// </summary>
+        public static IEnumerable<Category> Get()
+        {
+            return Items ?? (Items = Load());
+        }
+
+        public static Category Get(string name)
+        {
+            var cats = Get();
+            return cats.Cast<Category>().Where(c => c.Name == name).FirstOrDefault();
+        }
+
+        public static string GetCategoryNameBySearchKey(string searchKey)
+        {
+            var cats = Get();
+            return cats
+                .Cast<Category>()
+                .Where(c => c.SearchKey == searchKey)
+                .Select(c => c.Name).FirstOrDefault();
+        }
+
+        private static IEnumerable<Category> Load()
+        {
+            if (itemsList == null)
+            {
+                itemsList = CSVReader.Read("house_bedrooms_mapping.csv");
+            }
+
+            foreach (var row in itemsList)
+            {
+                // Each CSV row needs at least two columns, name then search key.
+                yield return new Category(row[0], row[1]);
+            }
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
+
+
+namespace Craigslist
+{
+    public partial class GigsSearch : PhoneApplicationPage
+    {
+        private bool isReturningFromCategorySelection;
+
+        private string searchType = "A";
+
+        /// <summary>
+        /// Empty means no pay filter; the pay radio handler sets "forpay" or "nopay".
+        /// </summary>
+        private string gigType = String.Empty;
+
+        public GigsSearch()
+        {
+            this.InitializeComponent();
+
+            var categories = CategoriesGigs.Get();
+
+            BtnCategory.DataContext = categories.ElementAt(0);
+
+            var phoneBackgroundBrush = this.Resources["PhoneBackgroundColor"];
+
+            this.Loaded += this.SearchControl_Loaded;
+
+            // Setting these raises their Checked handlers, which leave gigType empty and
+            // searchType at "A".
+            all.IsChecked = true;
+            entire.IsChecked = true;
+        }
+
+        private void SearchControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Loaded also fires when coming back from the results page, so only a return from the
+            // picker changes the category.
+            if (this.isReturningFromCategorySelection)
+            {
+                this.isReturningFromCategorySelection = false;
+
+                var categoryName = SelectValuePage.SelectedValue;
+
+                if (categoryName != null)
+                {
+                    var category = CategoriesGigs.Get(categoryName);
+                    BtnCategory.DataContext = category;
+
+                }
+            }
+        }
+
+        private void BtnCategory_Click(object sender, RoutedEventArgs e)
+        {
+            this.isReturningFromCategorySelection = true;
+
+            string val = (string)BtnCategory.Content;
+
+            var page = Application.Current.RootVisual as PhoneApplicationFrame;
+            page.DataContext = CategoriesGigs.Get().Select(c => c.Name);
+
+            NavigationService.Navigate(SelectValuePage.CreateUri("", val));
+        }
+
+        private void button1_Click(object sender, RoutedEventArgs e)
+        {
+            string key = (BtnCategory.DataContext as Category).SearchKey;
+
+            string queryString = "";
+
+            Location location = Locations.GetLocation(
+                Settings.Country, Settings.Location);
+
+            queryString = String.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&addThree={4}&hasPic={5}&searchType={6}&srchCat={7}", 
+                    location.SearchKey, key, location.subareaPostKey, HttpUtility.UrlEncode(TxtBoxSearch.Text), gigType, 
+                    hasImage.IsChecked.GetValueOrDefault() && hasImage.IsChecked.HasValue ? "1" : "0", searchType, "gigs");
+
+            var uri = new Uri(queryString, UriKind.Relative);
+
+            NavigationService.Navigate(uri);
+        }
+
+        private void Pay_RadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            // Checking any of the three pay buttons lands here; the "all" button falls to the last
+            // branch and clears the filter.
+            if (pay.IsChecked.GetValueOrDefault() && pay.IsChecked.HasValue)
+            {
+                gigType = "forpay";
+            }
+            else if (nopay.IsChecked.GetValueOrDefault() && nopay.IsChecked.HasValue)
+            {
+                gigType = "nopay";
+            }
+            else
+            {
+                gigType = String.Empty;
+            }
+        }
+
+        private void SearchText_RadioButton_Checked(object sender, RoutedEventArgs e)
+        {
+            if (title.IsChecked.GetValueOrDefault() && title.IsChecked.HasValue)
+            {
+                searchType = "T";
+            }
+            else
+            {
+                searchType = "A";
+            }
+        }
+    }
+
+}

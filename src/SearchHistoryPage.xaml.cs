@@ -1,0 +1,24 @@
+using System.Windows;
+using Microsoft.Phone.Controls;
+
+namespace Craigslist
+{
+    public partial class SearchHistoryPage : PhoneApplicationPage
+    {
+        public SearchHistoryPage()
+        {
+            InitializeComponent();
+
+            Loaded += SearchHistroyPage_Loaded;
+        }
+
+        /// <summary>
+        /// The hosted control takes the page's NavigationService, which is only set after
+        /// navigation to the page, so it is copied on Loaded.
+        /// </summary>
+        private void SearchHistroyPage_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.SearchHistoryControl.NavigationService = this.NavigationService;
+        }
+    }
+}
