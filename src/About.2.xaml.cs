@@ -1,6 +1,7 @@
 using System.Windows;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Tasks; 
+using System.Net;
 
 
 namespace Craigslist

@@ -25,7 +25,7 @@ namespace Craigslist
 
             ReadOnlyObservableCollection<BookmarkItem> items = Bookmark.Items;
             // Keeps the empty-list message in sync as bookmarks are added or removed elsewhere.
-            items.CollectionChanged += new NotifyCollectionChangedEventHandler(BookmarkControl_CollectionChanged);
+            ((INotifyCollectionChanged)items).CollectionChanged += new NotifyCollectionChangedEventHandler(BookmarkControl_CollectionChanged);
 
             LBoxItemsBookmark.ItemsSource = Bookmark.Items;
 

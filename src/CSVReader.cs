@@ -1,94 +1,52 @@
-using System.Collections.Generic;
-using System.IO.IsolatedStorage;
-using System.IO;
 using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Resources;
+using System.IO;
 
 namespace Craigslist
 {
+    /// <summary>
+    /// Reads a CSV file from the Resources folder of the Craigslist assembly.
+    /// </summary>
     public static class CSVReader
     {
-        static string Seperator = ",";
-        static bool CheckSeperator = true;
-        static List<IList<string>> items;
-        /// <summary>
-        /// Reads a comma-separated file from isolated storage and returns one list of trimmed
-        /// fields per line; throws if the file is absent.
-        /// </summary>
-        public static IList<IList<string>> Read(string file)
+        public static IList<IList<string>> Read(string fileName)
         {
-            // Shared static list is replaced on each call, so a returned list belongs to the
-            // caller even though the field is reassigned.
-            items = new List<IList<string>>();
-
-            using (var storage = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+            IList<IList<string>> Values = new List<IList<string>>();
+            StreamResourceInfo fileRes = Application.GetResourceStream(new Uri(string.Format("Craigslist;component/Resources/{0}", fileName), UriKind.Relative));
+            StreamReader reader = new StreamReader(fileRes.Stream);
+            string readLine = reader.ReadLine();
+            while (readLine != null)
             {
-                using (var fileObj = storage.OpenFile(file, FileMode.Open))
+                List<string> Row = new List<string>();
+                Values.Add(Row);
+                int StartPos = 0, CommaPos;
+                CommaPos = readLine.IndexOf(',');
+                // Iterating to commas in current line and adding the substrings to list.
+                // Take care of first and last chars in string(quotes)
+                string val;
+                // Every comma separates fields, whether or not it is quoted. Quote characters at
+                // either end of each field are then trimmed. For example, "a",b, gives a, b and an
+                // empty last field.
+                while (CommaPos != -1)
                 {
-                    using (var reader = new System.IO.StreamReader(fileObj))
-                    {
-                        string textLine;
-                        while ((textLine = reader.ReadLine()) != null)
-                        {
-                            // Quote state resets per line, so a quoted field cannot span lines.
-                            var isInQuote = false;
-                            var item = string.Empty;
-                            var row = new List<string>();
-
-                            foreach (var s in textLine)
-                            {
-                                string ch = s.ToString();
-
-                                if (isInQuote)
-                                {
-                                    // Quote characters are dropped, not kept; a doubled quote
-                                    // inside quotes does not yield a literal quote.
-                                    if (ch == "\"")
-                                    {
-                                        isInQuote = false;
-                                    }
-                                    else
-                                    {
-                                        item += ch;
-                                    }
-                                }
-
-                                else
-                                {
-                                    // Commas inside quotes are kept as text; outside they end the
-                                    // field, e.g. a,"b,c" gives [a, b,c].
-                                    if (CheckSeperator && ch == Seperator)
-                                    {
-                                        row.Add(item.Trim());
-                                        item = string.Empty;
-                                        continue;
-                                    }
-
-                                    CheckSeperator = false;
-
-                                    if (ch == "\"")
-                                    {
-                                        isInQuote = true;
-                                    }
-                                    else
-                                    {
-                                        item += ch;
-                                    }
-
-                                    CheckSeperator = true;
-                                }
-                            }
-
-                            // The trailing field is always added, so an empty line yields one
-                            // empty field and "a," yields [a, ""].
-                            row.Add(item.Trim());//Adding the last element
-
-                            items.Add(row);
-                        }
-                    }
+                    val = readLine.Substring(StartPos, CommaPos - StartPos);
+                    val = val.Trim(new Char[] { '"' });
+                    Row.Add(val);
+                    StartPos = CommaPos = CommaPos + 1;
+                    CommaPos = readLine.IndexOf(',', StartPos);
                 }
 
+                // Adding the last value if exist
+                val = readLine.Substring(StartPos);
+                val = val.Trim(new Char[] { '"' });
+                Row.Add(val);
+                // An empty line still produces a row with one empty string.
+                readLine = reader.ReadLine();
             }
-            return items;
+
+            return Values;
         }
     }
 }

@@ -3,165 +3,164 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
+using Microsoft.Phone.Tasks;
+using System.Net;
 
 namespace Craigslist
 {
     public partial class HousingSearch : PhoneApplicationPage
     {
         /// <summary>
-        /// Set just before leaving for the category picker, so the next Loaded event knows to read
-        /// the picked value instead of keeping the current category.
+        /// "A" is the default search type; "T" is used when the title radio button is checked.
         /// </summary>
-        private bool isReturningFromCategorySelection;
-
-        /// <summary>
-        /// "A" searches the whole listing text and "T" titles only; the radio handler keeps this in
-        /// step with the checked button.
-        /// </summary>
-        private string searchType = "A";
+        string searchType = "A";
 
         public HousingSearch()
         {
-            this.InitializeComponent();
+            InitializeComponent();
+            IEnumerable<Category> categories = CategoriesHousing.Get();
+            // Starts on the first housing category and the first bedroom option.
+            this.BtnCategory.DataContext = categories.ElementAt(0);
+            IEnumerable<Category> brCategories = CategoriesBedrooms.Get();
+            this.BtnBedRoom.DataContext = brCategories.ElementAt(0);
+            this.Loaded += new RoutedEventHandler(SearchControl_Loaded);
 
-            var categories = CategoriesHousing.Get();
-
-            // Starts on the first category, so the search button always has a Category to read
-            // even if the picker is never opened.
-            BtnCategory.DataContext = categories.ElementAt(0);
-
-            var phoneBackgroundBrush = this.Resources["PhoneBackgroundColor"];
-
-            this.Loaded += this.SearchControl_Loaded;
-
-            // Checking this radio button raises its Checked handler, which keeps searchType at "A"
-            // to match.
-            entire.IsChecked = true;
+            this.entire.IsChecked = true;
         }
 
+        bool isReturningFromCategorySelection = false;
+        bool isReturningFromBedroomSelection = false;
+        /// <summary>
+        /// The two return flags are checked independently, and each is cleared before its result is
+        /// used.
+        /// </summary>
         private void SearchControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // Loaded also fires on first display and on every return from the results page, so the
-            // flag limits this to returns from the picker.
             if (this.isReturningFromCategorySelection)
             {
                 this.isReturningFromCategorySelection = false;
-
-                var categoryName = SelectValuePage.SelectedValue;
-
-                // Null when the user backed out of the picker without choosing, so the previous
-                // category stays.
-                if (categoryName != null)
+                if (SelectValuePage.SelectedValue != null)
                 {
-                    var category = CategoriesHousing.Get(categoryName);
-                    BtnCategory.DataContext = category;
-
+                    this.BtnCategory.DataContext = CategoriesHousing.Get(SelectValuePage.SelectedValue);
                 }
+            }
+            if (this.isReturningFromBedroomSelection)
+            {
+                this.isReturningFromBedroomSelection = false;
+                if (SelectValuePage.SelectedValue != null)
+                {
+                    this.BtnBedRoom.DataContext = CategoriesBedrooms.Get(SelectValuePage.SelectedValue);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Placeholder texts that mark an unset price; they must match the XAML defaults.
+        /// </summary>
+        string defaultMinPriceTextValue = "Min";
+        string defaultMaxPriceTextValue = "Max";
+        private void MinTB_GotFocus(object sender, RoutedEventArgs e)
+        {
+            if (this.TxtBoxMin.Text == this.defaultMinPriceTextValue)
+                this.TxtBoxMin.Text = "";
+        }
+
+        private void MinTB_LostFocus(object sender, RoutedEventArgs e)
+        {
+            if (this.TxtBoxMin.Text == string.Empty)
+            {
+                this.TxtBoxMin.Text = this.defaultMinPriceTextValue;
+                SolidColorBrush brush = new SolidColorBrush();
+                brush.Color = Colors.Gray;
+                this.TxtBoxMin.Foreground = brush;
+            }
+        }
+
+        private void MaxTB_GotFocus(object sender, RoutedEventArgs e)
+        {
+            if (this.TxtBoxMax.Text == this.defaultMaxPriceTextValue)
+                this.TxtBoxMax.Text = "";
+        }
+
+        private void MaxTB_LostFocus(object sender, RoutedEventArgs e)
+        {
+            if (this.TxtBoxMax.Text == string.Empty)
+            {
+                this.TxtBoxMax.Text = this.defaultMaxPriceTextValue;
+                SolidColorBrush brush = new SolidColorBrush();
+                brush.Color = Colors.Gray;
+                this.TxtBoxMax.Foreground = brush;
             }
         }
 
         private void BtnCategory_Click(object sender, RoutedEventArgs e)
         {
             this.isReturningFromCategorySelection = true;
-
-            string val = (string)BtnCategory.Content;
-
-            var page = Application.Current.RootVisual as PhoneApplicationFrame;
-            // The picker lists whatever sits on the frame's DataContext, so the housing category
-            // names must be set here before navigating.
-            page.DataContext = CategoriesHousing.Get().Select(c => c.Name);
-
-            NavigationService.Navigate(SelectValuePage.CreateUri("", val));
+            string currentValue = BtnCategory.Content as string;
+            PhoneApplicationFrame frame = (PhoneApplicationFrame)Application.Current.RootVisual;
+            frame.DataContext = CategoriesHousing.Get().Select(c => c.Name);
+            this.NavigationService.Navigate(SelectValuePage.CreateUri("", currentValue));
         }
 
+        private void BtnBedrooms_Click(object sender, RoutedEventArgs e)
+        {
+            this.isReturningFromBedroomSelection = true;
+            string currentValue = BtnBedRoom.Content as string;
+            PhoneApplicationFrame frame = (PhoneApplicationFrame)Application.Current.RootVisual;
+            frame.DataContext = CategoriesBedrooms.Get().Select(c => c.Name);
+            this.NavigationService.Navigate(SelectValuePage.CreateUri("", currentValue));
+        }
+
+        /// <summary>
+        /// Builds the housing search URI: pet options, the photo flag, searchType and the fixed
+        /// category "hous" are passed to OSearchResultsPage.
+        /// </summary>
         private void button1_Click(object sender, RoutedEventArgs e)
         {
-            string key = (BtnCategory.DataContext as Category).SearchKey;
+            var category = (BtnCategory.DataContext as Category).SearchKey;
+            var brCategory = (BtnBedRoom.DataContext as Category).SearchKey;
+            var location = Locations.GetLocation(Settings.Country, Settings.Location);
 
-            string queryString = "";
+            // Get price
+            string minPrice = TxtBoxMin.Text;
+            string maxPrice = TxtBoxMax.Text;
 
-            Location location = Locations.GetLocation(
-                Settings.Country, Settings.Location);
+            if (minPrice == defaultMinPriceTextValue)
+                minPrice = "";
+            if (maxPrice == defaultMaxPriceTextValue)
+                maxPrice = "";
 
-            // An empty box is sent as "emptyString" so the query value is never blank.
-            string fullQuery = TxtBoxSearch.Text != "" ? TxtBoxSearch.Text : "emptyString";
-
-            // Missing prices and bedrooms become "none"; _addTwo and _addThree go in as they are,
-            // so when null they leave their values empty.
-            queryString = string.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&minAsk={4}&maxAsk={5}&bedrooms={6}&addTwo={7}&addThree={8}&hasPic={9}&searchType={10}&srchCat={11}", 
-                    location.SearchKey, key, location.subareaPostKey, System.Net.HttpUtility.UrlEncode(fullQuery), 
-                    txtMinAsk.Text != "" ? txtMinAsk.Text : "none", txtMaxAsk.Text != "" ? txtMaxAsk.Text : "none", 
-                    _bedroomNumber != null ? _bedroomNumber : "none", _addTwo, _addThree,
-                    hasImage.IsChecked.GetValueOrDefault() && hasImage.IsChecked.HasValue ? "1" : "0", searchType, "housing");
-
-            var uri = new Uri(queryString, UriKind.Relative);
-
-            NavigationService.Navigate(uri);
+            var target1 = "/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&minPrice={4}&maxPrice={5}&bedrooms={6}&addTwo={7}&addThree={8}&hasPic={9}&searchType={10}&srchCat={11}";
+            var target = new Uri(string.Format(target1,
+                location.SearchKey,
+                category,
+                location.subareaPostKey,
+                HttpUtility.UrlEncode(TxtBoxSearch.Text),
+                minPrice ?? string.Empty,
+                maxPrice ?? string.Empty,
+                brCategory,
+                this.cats.IsChecked.GetValueOrDefault() == true ? "purrr" : string.Empty,
+                this.dogs.IsChecked.GetValueOrDefault() == true ? "wooof" : string.Empty,
+                this.hasImage.IsChecked.GetValueOrDefault() == true ? "1" : "0",
+                searchType,
+                "hous")
+                , UriKind.RelativeOrAbsolute);
+            NavigationService.Navigate(target);
         }
 
         private void SearchText_RadioButton_Checked(object sender, RoutedEventArgs e)
         {
-            // GetValueOrDefault already yields false for null, so the HasValue test changes
-            // nothing.
-            if (title.IsChecked.GetValueOrDefault() && title.IsChecked.HasValue)
+            // IsChecked is a nullable bool, so null counts as unchecked and gives "A".
+            if (this.title.IsChecked == true)
             {
-                searchType = "T";
+                this.searchType = "T";
             }
             else
             {
-                searchType = "A";
-            }
-        }
-
-        private string _bedroomNumber;
-        private string _addTwo;
-        private string _addThree;
-        /// <summary>
-        /// Recomputes all three filters from every box on each change, so the last click never
-        /// leaves stale values. Two bedrooms wins over three when both are checked, and w over l
-        /// over s.
-        /// </summary>
-        private void HousingKeywordCheckBox_Changed(object sender, RoutedEventArgs args)
-        {
-            if (twobr.IsChecked.GetValueOrDefault() && twobr.IsChecked.HasValue)
-            {
-                _bedroomNumber = twobr.Tag.ToString();
-            }
-            else if ((bool)thrbr.IsChecked && thrbr.IsChecked.HasValue)
-            {
-                _bedroomNumber = thrbr.Tag.ToString();
-            }
-            else
-            {
-                _bedroomNumber = null;
-
-            }
-
-            if (wd.IsChecked.GetValueOrDefault() && wd.IsChecked.HasValue)
-            {
-                _addTwo = wd.Tag.ToString();
-            }
-            else
-            {
-                _addTwo = null;
-            }
-
-            if (w.IsChecked.GetValueOrDefault() && w.IsChecked.HasValue)
-            {
-                _addThree = w.Tag.ToString();
-            }
-            else if (l.IsChecked.GetValueOrDefault() && l.IsChecked.HasValue)
-            {
-                _addThree = l.Tag.ToString();
-            }
-            else if (s.IsChecked.GetValueOrDefault() && s.IsChecked.HasValue)
-            {
-                _addThree = s.Tag.ToString();
-            }
-            else
-            {
-                _addThree = null;
+                this.searchType = "A";
             }
         }
     }

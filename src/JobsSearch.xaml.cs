@@ -6,6 +6,7 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
+using System.Net;
 
 namespace Craigslist
 {

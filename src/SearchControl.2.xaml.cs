@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using System.Windows.Media;
+using System.Net;
 
 namespace Craigslist
 {

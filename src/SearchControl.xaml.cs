@@ -8,6 +8,7 @@ using System.Windows.Resources;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 using System.Linq;
+using System.Net;
 
 
 namespace Craigslist

@@ -15,7 +15,7 @@ namespace Craigslist
             // Subscribes to a static collection. The handler keeps this control alive for as long
             // as that collection exists.
             var coll = SearchHistory.Items;
-            coll.CollectionChanged += SearchHistoryControl_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)coll).CollectionChanged += SearchHistoryControl_CollectionChanged;
 
             this.LBoxItems.ItemsSource = SearchHistory.Items;
             

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using Microsoft.Phone.Tasks;
+using System.Net;
 
 namespace Craigslist
 {
