@@ -104,14 +104,19 @@ namespace PhoneStandIn
             }
         }
 
-        /// <summary>Runs the queue until nothing has arrived for a while (network answers included).</summary>
-        public static void Settle(int quietMs = 400, int timeoutMs = 10000)
+        /// <summary>
+        /// Runs the queue until nothing has arrived for a while and the page shows no busy
+        /// indicator, as a person waits for an answer from the network.
+        /// </summary>
+        public static void Settle(int quietMs = 500, int timeoutMs = 10000)
         {
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             do { while (Dispatcher.Ui.RunOne()) { } }
-            while (DateTime.UtcNow < end && Dispatcher.Ui.Signal.WaitOne(quietMs));
+            while (DateTime.UtcNow < end && (Dispatcher.Ui.Signal.WaitOne(quietMs) || Busy()));
             while (Dispatcher.Ui.RunOne()) { }
         }
+
+        static bool Busy() => Crash == null && Descendants(Page).OfType<ProgressBar>().Any(p => p.IsIndeterminate && IsShown(p));
 
         // ----- lifecycle -----
 
