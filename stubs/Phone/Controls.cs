@@ -227,6 +227,7 @@ namespace System.Windows.Controls
             get => itemsSource;
             set
             {
+                if (ReferenceEquals(value, itemsSource)) return;
                 if (itemsSource is INotifyCollectionChanged old) old.CollectionChanged -= SourceChanged;
                 itemsSource = value;
                 if (value is INotifyCollectionChanged now) now.CollectionChanged += SourceChanged;

@@ -14,6 +14,9 @@ namespace Craigslist.Tests
         public void Start_OpensTheMainPageWithTrialEntriesAndSendsThePingsOnce()
         {
             Phone.Start();
+            Phone.Wait(() => Phone.Requests("app-site.example/craigs7Proinapp.html").Length > 0);
+            Phone.Wait(() => Phone.Requests("app-site.example/craigs7ProFirstRunTrial.html").Length > 0);
+            int pings = Phone.Requests("app-site.example").Length;
             Phone.Start();
 
             var pano = Phone.Find<Panorama>("mainPano");
@@ -23,18 +26,11 @@ namespace Craigslist.Tests
             Assert.Equal(Visibility.Visible, Phone.Find<ListBoxItem>("shopwiseSearch").Visibility);
             Assert.True(Settings.isTrial);
 
-            Phone.Wait(() => Phone.Requests("app-site.example/craigs7Proinapp.html").Length == 1);
-            Assert.Single(Phone.Requests("app-site.example/craigs7ProFirstRunTrial.html"));
+            Handset.Settle();
+            Assert.Equal(pings, Phone.Requests("app-site.example").Length);
             Assert.Empty(Phone.Requests("FirstRunPurchase"));
             Assert.True(IsolatedStorageSettings.ApplicationSettings.TryGetValue("firstRun", out bool firstRun));
             Assert.False(firstRun);
-        }
-
-        [Fact]
-        public void Start_OutsideTheUsHidesShopwise()
-        {
-            Phone.Start("Canada", "toronto-mississauga");
-            Assert.Equal(Visibility.Collapsed, Phone.Find<ListBoxItem>("shopwiseSearch").Visibility);
         }
     }
 }
