@@ -45,14 +45,9 @@ namespace System.Windows.Controls
         internal UIElementCollection(FrameworkElement owner) : base(owner) { }
     }
 
-    public class ItemCollection : Collection<object>
+    public class ItemCollection : OwnedCollection<object>
     {
-        readonly Action changed;
-        internal ItemCollection(Action changed) { this.changed = changed; }
-        protected override void InsertItem(int index, object item) { base.InsertItem(index, item); changed(); }
-        protected override void RemoveItem(int index) { base.RemoveItem(index); changed(); }
-        protected override void SetItem(int index, object item) { base.SetItem(index, item); changed(); }
-        protected override void ClearItems() { base.ClearItems(); changed(); }
+        internal ItemCollection(FrameworkElement owner, Action changed) : base(owner, changed) { }
     }
 
     public class Control : FrameworkElement
@@ -79,13 +74,11 @@ namespace System.Windows.Controls
     [ContentProperty("Content")]
     public class ContentControl : Control
     {
-        object content;
         public object Content
         {
-            get => content;
-            set { Release(content); content = value; Adopt(value); }
+            get => Single;
+            set => SetSingle(value);
         }
-        internal override IEnumerable<object> LogicalChildren { get { if (content != null) yield return content; } }
     }
 
     public class Button : ButtonBase { }
@@ -184,13 +177,11 @@ namespace System.Windows.Controls
     [ContentProperty("Child")]
     public class Border : FrameworkElement
     {
-        UIElement child;
         public UIElement Child
         {
-            get => child;
-            set { Release(child); child = value; Adopt(value); }
+            get => (UIElement)Single;
+            set => SetSingle(value);
         }
-        internal override IEnumerable<object> LogicalChildren { get { if (child != null) yield return child; } }
     }
 
     public class ScrollViewer : ContentControl { }
@@ -210,7 +201,7 @@ namespace System.Windows.Controls
         internal List<object> View = new List<object>();
         internal List<FrameworkElement> Rows = new List<FrameworkElement>();
 
-        public ItemsControl() { Items = new ItemCollection(Refill); }
+        public ItemsControl() { Items = new ItemCollection(this, Refill); }
 
         public ItemCollection Items { get; }
         public ItemsPanelTemplate ItemsPanel { get; set; }
@@ -278,13 +269,11 @@ namespace System.Windows.Controls
     [ContentProperty("Content")]
     public class UserControl : Control
     {
-        UIElement content;
         public UIElement Content
         {
-            get => content;
-            set { Release(content); content = value; Adopt(value); }
+            get => (UIElement)Single;
+            set => SetSingle(value);
         }
-        internal override IEnumerable<object> LogicalChildren { get { if (content != null) yield return content; } }
     }
 
     /// <summary>A page of the app: the frame gives it its NavigationService and NavigationContext.</summary>

@@ -130,8 +130,18 @@ namespace System.Windows
         internal void RaiseLoaded() => Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
         internal void RaiseSizeChanged(Size old, Size size) => SizeChanged?.Invoke(this, new SizeChangedEventArgs { PreviousSize = old, NewSize = size });
 
+        /// <summary>The one element or value that a content control, border or page holds.</summary>
+        internal object Single;
+
+        internal void SetSingle(object value)
+        {
+            Release(Single);
+            Single = value;
+            Adopt(value);
+        }
+
         /// <summary>The elements below this one in the tree.</summary>
-        internal virtual IEnumerable<object> LogicalChildren => Enumerable.Empty<object>();
+        internal virtual IEnumerable<object> LogicalChildren => Single == null ? Enumerable.Empty<object>() : new[] { Single };
 
         internal IEnumerable<object> AllChildren => ContextMenu == null ? LogicalChildren : LogicalChildren.Append(ContextMenu);
 
