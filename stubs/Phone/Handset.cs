@@ -141,13 +141,14 @@ namespace PhoneStandIn
 
         /// <summary>
         /// An element of the current page by x:Name, or else by the text it shows (buttons, list
-        /// rows, check boxes, pivot headers); visible ones first.
+        /// rows, check boxes, pivot headers); those in view first, then visible ones.
         /// </summary>
         public static object Find(string nameOrText)
         {
             var all = Descendants(Page).Prepend(Page).ToList();
             return all.FirstOrDefault(e => (e as FrameworkElement)?.Name == nameOrText)
-                ?? all.Where(IsShown).FirstOrDefault(e => Label(e) == nameOrText)
+                ?? all.Where(e => IsShown(e, true)).FirstOrDefault(e => Label(e) == nameOrText)
+                ?? all.Where(e => IsShown(e)).FirstOrDefault(e => Label(e) == nameOrText)
                 ?? all.FirstOrDefault(e => Label(e) == nameOrText)
                 ?? throw new ArgumentException("Nothing on the page is named or shows \"" + nameOrText + "\"");
         }
@@ -239,12 +240,13 @@ namespace PhoneStandIn
             }
         }
 
-        static bool IsShown(object e)
+        /// <summary>Whether the element is on screen; in view also leaves out the panorama's other items.</summary>
+        static bool IsShown(object e, bool inView = false)
         {
             for (var f = e as FrameworkElement; f != null; f = f.Parent as FrameworkElement)
             {
                 if (f.Visibility == Visibility.Collapsed) return false;
-                if (f.Parent is Pivot p && !(p is Panorama) && p.SelectedItem != f) return false;
+                if (f.Parent is Pivot p && (inView || !(p is Panorama)) && p.SelectedItem != f) return false;
             }
             return true;
         }
