@@ -170,7 +170,7 @@ namespace PhoneStandIn
             var box = (TextBox)Find(name);
             Run(() => box.Focus());
             Run(() => box.Text = text);
-            Run(() => Leave());
+            Leave();
         }
 
         /// <summary>Moves the focus off the focused element, raising its LostFocus.</summary>

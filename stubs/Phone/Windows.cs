@@ -128,7 +128,6 @@ namespace System.Windows
 
         internal bool HasLoadedHandlers => Loaded != null;
         internal void RaiseLoaded() => Loaded?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-        internal void RaiseSizeChanged(Size old, Size size) => SizeChanged?.Invoke(this, new SizeChangedEventArgs { PreviousSize = old, NewSize = size });
 
         /// <summary>The one element or value that a content control, border or page holds.</summary>
         internal object Single;

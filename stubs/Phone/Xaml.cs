@@ -27,6 +27,7 @@ namespace PhoneStandIn
             "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Shapes", "System.Windows.Input",
         };
         static readonly Dictionary<string, Type> pageTypes = new Dictionary<string, Type>();
+        static readonly Dictionary<XName, Type> types = new Dictionary<XName, Type>();
 
         class Context
         {
@@ -232,12 +233,13 @@ namespace PhoneStandIn
 
         static Type ResolveType(XName name)
         {
+            if (types.TryGetValue(name, out var type)) return type;
             string ns = name.NamespaceName;
             if (ns == Presentation)
-                return PresentationNamespaces.Select(n => FindType(n + "." + name.LocalName)).FirstOrDefault(t => t != null);
-            if (ns.StartsWith("clr-namespace:"))
-                return FindType(ns.Substring(14).Split(';')[0] + "." + name.LocalName);
-            return null;
+                type = PresentationNamespaces.Select(n => FindType(n + "." + name.LocalName)).FirstOrDefault(t => t != null);
+            else if (ns.StartsWith("clr-namespace:"))
+                type = FindType(ns.Substring(14).Split(';')[0] + "." + name.LocalName);
+            return types[name] = type;
         }
 
         static Type FindType(string fullName)
