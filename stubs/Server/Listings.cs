@@ -27,6 +27,12 @@ namespace Server
             {
                 get { return Price.HasValue ? Title + " - $" + Price.Value : Title; }
             }
+
+            /// <summary>A personals ad's age: the number that ends its title (" - NN").</summary>
+            public int? Age
+            {
+                get { var m = Regex.Match(Title, @" - (\d+)$"); return m.Success ? int.Parse(m.Groups[1].Value) : (int?)null; }
+            }
         }
 
         public class Filter
@@ -75,6 +81,9 @@ namespace Server
         public static IEnumerable<Listing> Select(string host, string sub, string cat, Filter f)
         {
             var cats = Sections.TryGetValue(cat, out var section) ? section : new[] { cat };
+            // In personals the site reads minAsk and maxAsk as the ad's age; elsewhere as its price.
+            bool personals = cat == "ppp" || Sections["ppp"].Contains(cat);
+            Func<Listing, int?> ask = l => personals ? l.Age : l.Price;
             var words = f.Query.ToLowerInvariant().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             return All.Where(l => l.Host == host && (sub == null || l.Sub == sub) && cats.Contains(l.Cat))
                 .Where(l =>
@@ -84,8 +93,8 @@ namespace Server
                     text = text.ToLowerInvariant();
                     return words.All(w => text.Contains(w));
                 })
-                .Where(l => f.MinAsk == null || (l.Price.HasValue && l.Price >= f.MinAsk))
-                .Where(l => f.MaxAsk == null || (l.Price.HasValue && l.Price <= f.MaxAsk))
+                .Where(l => f.MinAsk == null || ask(l) >= f.MinAsk)
+                .Where(l => f.MaxAsk == null || ask(l) <= f.MaxAsk)
                 .Where(l => !f.HasPic || l.Photos.Length > 0)
                 .Where(l => f.Bedrooms == 0 || l.Bedrooms == f.Bedrooms)
                 .Where(l => f.Tags.All(t => l.Tags.Contains(t)));

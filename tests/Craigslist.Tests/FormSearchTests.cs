@@ -108,20 +108,27 @@ namespace Craigslist.Tests
 
             Open<PersonalsSearch>("personals");
             Handset.Type("TxtBoxSearch", "museum");
-            Handset.Type("TxtBoxMin", "20");
-            Handset.Type("TxtBoxMax", "25");
+            Handset.Type("TxtBoxMin", "30");
+            Handset.Type("TxtBoxMax", "33");
             Handset.Tap("w4m");
             var (url, ids) = Search();
-            Assert.Equal(Site + "search/ppp/mnh?query=museum+w4m&srchType=A&minAsk=20&maxAsk=25&bedrooms=&addTwo=&addThree=&format=rss", url);
-            Assert.Empty(ids);
-            Assert.True(Shown("TxtNoResultsMessage"));
+            Assert.Equal(Site + "search/ppp/mnh?query=museum+w4m&srchType=A&minAsk=30&maxAsk=33&bedrooms=&addTwo=&addThree=&format=rss", url);
+            Assert.Equal(new[] { "4801000223" }, ids);
 
+            // The ages bound the ad's age each on its own: 36 and up leaves out the 31 and 35-year-olds.
             Handset.Back();
             Phone.Page<PersonalsSearch>();
             Handset.Type("TxtBoxSearch", "");
-            Handset.Type("TxtBoxMin", "");
+            Handset.Type("TxtBoxMin", "36");
             Handset.Type("TxtBoxMax", "");
             Handset.Tap("all");
+            (url, ids) = Search();
+            Assert.Equal(Site + "search/ppp/mnh?query=&srchType=A&minAsk=36&maxAsk=&bedrooms=&addTwo=&addThree=&format=rss", url);
+            Assert.Equal(new[] { "4801000225" }, ids);
+
+            Handset.Back();
+            Phone.Page<PersonalsSearch>();
+            Handset.Type("TxtBoxMin", "");
             (url, ids) = Search();
             Assert.Equal(Site + "mnh/ppp/index.rss", url);
             Assert.Equal(new[] { "4801000223", "4801000224", "4801000225" }, ids);
