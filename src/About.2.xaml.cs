@@ -27,7 +27,7 @@ namespace Craigslist
         private void craigs7Pro_Click(object sender, RoutedEventArgs e)
         {
             var webBrowserTask = new WebBrowserTask();
-            webBrowserTask.URL = HttpUtility.UrlEncode("http://appmaker.example/craigs7Pro.html");
+            webBrowserTask.URL = "http://appmaker.example/craigs7Pro.html";
             webBrowserTask.Show();
         }
     }

@@ -36,7 +36,7 @@ namespace Craigslist
         private void craigs7Pro_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             var webBrowserTask = new Microsoft.Phone.Tasks.WebBrowserTask();
-            webBrowserTask.URL = System.Net.HttpUtility.UrlEncode("http://jalvovan.example/craigs7Pro.html");
+            webBrowserTask.URL = "http://jalvovan.example/craigs7Pro.html";
             webBrowserTask.Show();
         }
 

@@ -58,9 +58,9 @@ namespace Craigslist
         {
             int itemslefttoadd = Settings.BookmarkListLength - ItemBMColl.Count;
             
-            // Only an exact match counts as full: with a length of 10 and 10 items, nothing more
-            // is added. A length of 0 with no items also counts as full, so Add shows the message.
-            if (itemslefttoadd == 0)
+            // With a length of 10 and 10 or more items, nothing more is added. A length of 0 with
+            // no items also counts as full, so Add shows the message.
+            if (itemslefttoadd <= 0)
                 return true;
 
             return false;

@@ -44,8 +44,8 @@ namespace Craigslist
             TxtHistoryLength.TextChanged += TxtHistoryLength_TextChanged;
 
 
-            // The snapshot is built once here; bookmarks added or removed later are not reflected
-            // in fullItemList until the control is rebuilt.
+            // The snapshot is built here and again on each tap, so a bookmark removed in between
+            // does not shift the indexes.
             List<ItemDetailClass> list = new List<ItemDetailClass>();
             ItemDetailClass itm;
             foreach (BookmarkItem b in Bookmark.Items)
@@ -85,8 +85,10 @@ namespace Craigslist
                 string s = u.ToString();
 
 
-                // Relies on fullItemList having the same order and count as the list box; a
-                // bookmark removed after construction shifts the indexes.
+                // Taken again from the bookmarks, so that fullItemList has the same order and count
+                // as the list box.
+                ItemDetailsPage.fullItemList = Bookmark.Items.Select(b => new ItemDetailClass { Links = b.Uri.ToString(), Title = b.Title, Summary = b.Html, PostedDate = b.DatePosted }).ToList();
+                ItemDetailsPage.maxIndex = Bookmark.Items.Count;
                 ItemDetailsPage.SyndicationItem = ItemDetailsPage.fullItemList.ElementAt(LBoxItemsBookmark.SelectedIndex);
                 ItemDetailsPage.itemTitle_IDP = fav.Title;
                 ItemDetailsPage.itemHtml_IDP = fav.Html;

@@ -45,8 +45,10 @@ namespace Craigslist
                 if (match.Success)
                 {
                     // Scripting is enabled on this WebBrowser in the XAML, so the referenced
-                    // script files can run.
-                    WebBrowser.NavigateToString("<html><body> \t<script type=\"text/javascript\" src=\"http://www.craigslist.org/js/jquery-1.4.2.js\"></script><script type=\"text/javascript\" src=\"http://www.craigslist.org/js/postings.js\"></script> <p> <div><form id=\"reply\" action=\"http://seattle.craigslist.org/reply/2090555000\" method=\"GET\">\t\t\t<button type=\"submit\" value=\"Reply To This Post\">Reply To This Post</button>\t\t</form>\t\t</div></p></body></html>");
+                    // script files can run. The form replies to the listing's own host and id.
+                    Uri listing = new Uri(url);
+                    WebBrowser.NavigateToString(string.Format("<html><body> \t<script type=\"text/javascript\" src=\"http://www.craigslist.org/js/jquery-1.4.2.js\"></script><script type=\"text/javascript\" src=\"http://www.craigslist.org/js/postings.js\"></script> <p> <div><form id=\"reply\" action=\"http://{0}/reply/{1}\" method=\"GET\">\t\t\t<button type=\"submit\" value=\"Reply To This Post\">Reply To This Post</button>\t\t</form>\t\t</div></p></body></html>",
+                        listing.Host, System.IO.Path.GetFileNameWithoutExtension(listing.AbsolutePath)));
                   
                 }
             }

@@ -56,7 +56,7 @@ namespace Craigslist
             // Any flick, in any direction, advances to the next image. Past the last image it
             // wraps to the first: with 3 images the index goes 2, then 3, then 0.
             imageIndex++;
-            if (imageTotalCount == imageIndex)
+            if (imageIndex >= imageTotalCount)
                 imageIndex = 0;
 
             Image.Source = new BitmapImage(ItemDetailsPage.imageUriList.ElementAt(imageIndex));

@@ -19,18 +19,20 @@ namespace Craigslist
 
             if (!fileStore.FileExists(cacheFileName))
             {
-                IsolatedStorageFileStream cacheFileStream = fileStore.OpenFile(cacheFileName, FileMode.OpenOrCreate);
+                using (IsolatedStorageFileStream cacheFileStream = fileStore.OpenFile(cacheFileName, FileMode.OpenOrCreate))
+                {
+                    // A new cache starts with a single "items" root element.
+                    XDoc = new XDocument(new XElement("items"));
 
-                // A new cache starts with a single "items" root element.
-                XDoc = new XDocument(new XElement("items"));
-
-                XDoc.Save(cacheFileStream);
+                    XDoc.Save(cacheFileStream);
+                }
             }
             else
             {
-                IsolatedStorageFileStream cacheFileStream = fileStore.OpenFile(cacheFileName, FileMode.OpenOrCreate);
-
-                XDoc = XDocument.Load(cacheFileStream);
+                using (IsolatedStorageFileStream cacheFileStream = fileStore.OpenFile(cacheFileName, FileMode.OpenOrCreate))
+                {
+                    XDoc = XDocument.Load(cacheFileStream);
+                }
             }
         }
 

@@ -118,8 +118,9 @@ namespace Craigslist
             WebClient webClient = new WebClient();
             webClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(webClient_DownloadStringCompleted);
             // The reply button stays in its last state until this completes; the handler sets it
-            // from what the page holds.
-            webClient.DownloadStringAsync(new Uri(itemLink, UriKind.RelativeOrAbsolute));
+            // from what the page holds. The link goes along, so a download for a posting that is
+            // no longer shown is dropped.
+            webClient.DownloadStringAsync(new Uri(itemLink, UriKind.RelativeOrAbsolute), itemLink);
         }
 
         private void ItemDetailsPage_Loaded(object sender, RoutedEventArgs e)
@@ -267,6 +268,8 @@ namespace Craigslist
         /// </summary>
         void webClient_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
+            if ((string)e.UserState != itemLink)
+                return;
             if (e.Error == null)
             {
                 string html = e.Result;
@@ -416,8 +419,7 @@ namespace Craigslist
             if(showBrowserForEmail)
             {
                 WebBrowserTask browseTask = new WebBrowserTask();
-                // The link is URL-encoded before being handed to the browser task.
-                browseTask.URL = HttpUtility.UrlEncode(itemLink);
+                browseTask.URL = itemLink;
                 browseTask.Show();
                 return;
             }
@@ -499,9 +501,10 @@ namespace Craigslist
                 LBoxImages.ItemsSource = null;
                 FillInTheDetailScreen();
 
-                // Re-enabled after filling because a bookmark fill disables it.
+                // Enabled for the new posting, except in bookmark mode, where the fill keeps it
+                // disabled.
                 ApplicationBarIconButton button = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
-                button.IsEnabled = true;
+                button.IsEnabled = !usePreSetValues;
 
                 TransitionElement te = null;
                 te = TransitionElement("SlideLeftFadeIn");
@@ -569,7 +572,7 @@ namespace Craigslist
                 FillInTheDetailScreen();
 
                 ApplicationBarIconButton button = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
-                button.IsEnabled = true;
+                button.IsEnabled = !usePreSetValues;
 
                 TransitionElement te = null;
                 te = TransitionElement("SlideRightFadeIn");
@@ -618,7 +621,7 @@ namespace Craigslist
         private void ApplicationBarBrowserViewMenuItem_Click(object sender, EventArgs e)
         {
             WebBrowserTask wbt = new WebBrowserTask();
-            wbt.URL = HttpUtility.UrlEncode(itemLink);
+            wbt.URL = itemLink;
             wbt.Show();
         }
 

@@ -16,8 +16,7 @@ namespace Craigslist
             // Going through UTC makes the local time correct whatever offset the feed gave.
             DateTime timeFromOffset = timeOffset.UtcDateTime;
 
-            // "h:m" does not pad minutes, so 3:05 PM shows as "3:5 PM".
-            return timeFromOffset.ToLocalTime().ToString("MMMM dd yyyy, h:m tt");
+            return timeFromOffset.ToLocalTime().ToString("MMMM dd yyyy, h:mm tt");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

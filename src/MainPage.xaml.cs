@@ -163,7 +163,7 @@ namespace Craigslist
 
             WebBrowserTask webBrowserTask = new WebBrowserTask();
 
-            webBrowserTask.URL = HttpUtility.UrlEncode("http://app-site.example/craigs7Pro.html");
+            webBrowserTask.URL = "http://app-site.example/craigs7Pro.html";
             webBrowserTask.Show();
         }
 
@@ -200,11 +200,18 @@ namespace Craigslist
         }
 
         /// <summary>
-        /// The responses are not read, because the requests only record that they were made.
+        /// The responses are not read, because the requests only record that they were made; each
+        /// one is ended and closed, and a failed one is let go.
         /// </summary>
         private void onWebRequestComplete(IAsyncResult ar)
         {
-
+            try
+            {
+                ((HttpWebRequest)ar.AsyncState).EndGetResponse(ar).Close();
+            }
+            catch (WebException)
+            {
+            }
         }
 
         private void DetectTheme()

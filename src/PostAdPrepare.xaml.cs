@@ -149,6 +149,7 @@ namespace Craigslist
             else
             {
                 this.BtnSubmit.IsEnabled = false;
+                this.locationWarn.Visibility = System.Windows.Visibility.Collapsed;
                 this.euWarn.Visibility = System.Windows.Visibility.Visible;
                 this.WebsiteLink.Visibility = System.Windows.Visibility.Visible;
             }
@@ -203,7 +204,7 @@ namespace Craigslist
 
             // Opens the posting form in the phone's browser rather than inside the app.
             WebBrowserTask browserTask = new WebBrowserTask();
-            browserTask.URL = HttpUtility.UrlEncode(url);
+            browserTask.URL = url;
             browserTask.Show();
         }
 

@@ -55,8 +55,7 @@ namespace Craigslist
         public static void openBrowserTask(string url)
         {
             WebBrowserTask webBrowserTask = new WebBrowserTask();
-            // The whole URL is encoded before it is handed to the browser task.
-            webBrowserTask.URL = HttpUtility.UrlEncode(url);
+            webBrowserTask.URL = url;
             webBrowserTask.Show();
         }
     }

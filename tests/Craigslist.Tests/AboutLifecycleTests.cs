@@ -28,7 +28,7 @@ namespace Craigslist.Tests
                 Handset.Tap("About/Feedback");
                 Phone.Page<AboutPro>();
                 Assert.Equal("feedback@jalvovan.example", Shown<EmailComposeTask>("send feedback").To);
-                Assert.Equal("http%3A%2F%2Fjalvovan.example%2Fcraigs7Pro.html", Shown<WebBrowserTask>("about the pro version").URL);
+                Assert.Equal("http://jalvovan.example/craigs7Pro.html", Shown<WebBrowserTask>("about the pro version").URL);
                 Assert.Contains("http://redirect.zune.net/External/LaunchZuneProtocol.aspx?pathuri=navigate%3FphoneAppID=APP_ID_PLACEHOLDER",
                     Shown<EmailComposeTask>("recommend this app to a friend").Body);
                 var search = Shown<MarketplaceSearchTask>("more apps from this developer");
@@ -37,7 +37,7 @@ namespace Craigslist.Tests
 
                 Handset.Back();
                 Phone.Page<MainPage>();
-                Assert.Equal("http%3A%2F%2Fapp-site.example%2Fcraigs7Pro.html", Shown<WebBrowserTask>("craigs7ProEntry").URL);
+                Assert.Equal("http://app-site.example/craigs7Pro.html", Shown<WebBrowserTask>("craigs7ProEntry").URL);
                 Shown<MarketplaceDetailTask>("Upgrade to Full Version");
 
                 Handset.Trial = false;

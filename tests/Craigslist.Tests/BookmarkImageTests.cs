@@ -96,6 +96,11 @@ namespace Craigslist.Tests
                 Handset.RowMenu("LBoxItemsBookmark", 0, "delete");
                 Assert.Equal(before + 1, Rows().Length);
                 Assert.StartsWith(Laptop + " | ", Rows()[0]);
+                Handset.Pick("LBoxItemsBookmark", 0);
+                Phone.Page<ItemDetailsPage>();
+                Assert.Equal(Laptop, Phone.Find<TextBlock>("TxtItemTitle").Text);
+                Handset.Back();
+                Phone.Page<FavroiteBrowse>();
                 Handset.RowMenu("LBoxItemsBookmark", 0, "delete");
                 Assert.Equal(before, Bookmark.Items.Count);
                 Assert.Equal(before == 0 ? Visibility.Visible : Visibility.Collapsed, Phone.Find<TextBlock>("TxtNoResultsMessage").Visibility);

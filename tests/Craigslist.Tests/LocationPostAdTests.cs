@@ -86,7 +86,7 @@ namespace Craigslist.Tests
             Handset.Tap("Post Your Ad");
             Phone.Page<PostAdPrepare>();
             Handset.Tap("BtnSubmit");
-            Assert.Equal("http%3A%2F%2Fpost.craigslist.org%2Fnyc%2FS%2Fbik%2Fmnh", Assert.IsType<WebBrowserTask>(Assert.Single(Handset.Tasks)).URL);
+            Assert.Equal("http://post.craigslist.org/nyc/S/bik/mnh", Assert.IsType<WebBrowserTask>(Assert.Single(Handset.Tasks)).URL);
 
             Choose("BtnCategory", "all for sale");
             Phone.Page<PostAdPrepare>();

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Net;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -67,7 +66,7 @@ namespace Craigslist.Tests
             Handset.Menu("share by sms");
             Assert.Equal("Check this out: " + link, Assert.IsType<SmsComposeTask>(Handset.Tasks.Last()).Body);
             Handset.Menu("open in browser");
-            Assert.Equal(WebUtility.UrlEncode(link), Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
+            Assert.Equal(link, Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
 
             Handset.AppBar("next");
             Assert.Equal("24\" LCD monitor - $150", Title());
@@ -86,7 +85,7 @@ namespace Craigslist.Tests
             Open(1);
             Assert.True(On("reply"));
             Handset.AppBar("reply");
-            Assert.Equal(WebUtility.UrlEncode(string.Format(Link, 4801000124)), Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
+            Assert.Equal(string.Format(Link, 4801000124), Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
 
             Handset.Back();
             Handset.Settle();
