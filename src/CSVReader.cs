@@ -45,6 +45,7 @@ namespace Craigslist
                 // An empty line still produces a row with one empty string.
                 readLine = reader.ReadLine();
             }
+            reader.Close();
 
             return Values;
         }

@@ -56,8 +56,7 @@ namespace Craigslist
 
         public static string CreateShopwiseUri()
         {
-            // searchString is concatenated without URL encoding.
-            string uri = string.Format("http://shop-search.example/shopcom_keysrch.php?searchterm=" + searchString);
+            string uri = string.Format("http://shop-search.example/shopcom_keysrch.php?searchterm={0}", System.Net.HttpUtility.UrlEncode(searchString));
             return uri;
         }
 

@@ -97,39 +97,43 @@ namespace Craigslist
             try
             {
                 HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
-                var response = (HttpWebResponse)request.EndGetResponse(asyncResult);
-
-                // Any status other than OK raises no event, so listeners get no call at all.
-                if (response.StatusCode == HttpStatusCode.OK)
+                using (var response = (HttpWebResponse)request.EndGetResponse(asyncResult))
                 {
-                    var reader = XmlReader.Create(response.GetResponseStream());
-                    // The feeds are read as RSS 1.0; a feed in another format throws and goes to
-                    // the failure path.
-                    var feedFormatter = new Rss10FeedFormatter();
-
-                    feedFormatter.ReadFrom(reader);
-                    feed = feedFormatter.Feed;
-
-                    if (this.ItemsReceived != null)
+                    // Any status other than OK raises no event, so listeners get no call at all.
+                    if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        // The response comes on a background thread; BeginInvoke moves the event
-                        // onto the UI thread.
-                        Dispatcher.BeginInvoke(() =>
+                        using (var reader = XmlReader.Create(response.GetResponseStream()))
                         {
-                            this.ItemsReceived(feed == null ? null : feed.Items, false);
-                        });
+                            // The feeds are read as RSS 1.0; a feed in another format throws and
+                            // goes to the failure path.
+                            var feedFormatter = new Rss10FeedFormatter();
+
+                            feedFormatter.ReadFrom(reader);
+                            feed = feedFormatter.Feed;
+                        }
+
+                        if (this.ItemsReceived != null)
+                        {
+                            // The response comes on a background thread; BeginInvoke moves the
+                            // event onto the UI thread.
+                            Dispatcher.BeginInvoke(() =>
+                            {
+                                this.ItemsReceived(feed == null ? null : feed.Items, false);
+                            });
+                        }
                     }
                 }
             }
             catch (Exception)
             {
                 feed = null;
-                // Unlike the success path this does not test for subscribers, so it throws inside
-                // BeginInvoke when there are none.
-                Dispatcher.BeginInvoke(() =>
+                if (this.ItemsReceived != null)
                 {
-                    this.ItemsReceived(feed == null ? null : feed.Items, true);
-                });
+                    Dispatcher.BeginInvoke(() =>
+                    {
+                        this.ItemsReceived(feed == null ? null : feed.Items, true);
+                    });
+                }
             }
 
         }

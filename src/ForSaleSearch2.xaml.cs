@@ -72,8 +72,9 @@ namespace Craigslist
             {
                 max = "";
             }
-            // An unchecked or null hasImage gives "0".
-            base.NavigationService.Navigate(SearchResultsPage.CreateUri(location.SearchKey, category, location.subareaPostKey, TxtBoxSearch.Text, min, max, hasImage.IsChecked.GetValueOrDefault() ? "1" : "0", this.searchType));
+            // An unchecked or null hasImage gives "0", and the keyword placeholder is sent as an
+            // empty keyword.
+            base.NavigationService.Navigate(SearchResultsPage.CreateUri(location.SearchKey, category, location.subareaPostKey, TxtBoxSearch.Text == defaultSearchTextValue ? "" : TxtBoxSearch.Text, min, max, hasImage.IsChecked.GetValueOrDefault() ? "1" : "0", this.searchType));
         }
 
         private void BtnCategory_Click(object sender, RoutedEventArgs e)
@@ -135,7 +136,7 @@ namespace Craigslist
             // opens with no searchText.
             if (this.TxtBoxSearch.Text != this.defaultSearchTextValue)
             {
-                shopWiseResultsLocation = new Uri(string.Format("/Shopwise.xaml?searchText={0}", this.TxtBoxSearch.Text), UriKind.RelativeOrAbsolute);
+                shopWiseResultsLocation = new Uri(string.Format("/Shopwise.xaml?searchText={0}", Uri.EscapeDataString(this.TxtBoxSearch.Text)), UriKind.RelativeOrAbsolute);
             }
             else
             {

@@ -93,7 +93,7 @@ namespace Craigslist
             var target = SearchResultsPage.CreateUri(location.SearchKey, 
                 category, 
                 location.subareaPostKey, 
-                TxtBoxSearch.Text, 
+                TxtBoxSearch.Text == defaultSearchTextValue ? "" : TxtBoxSearch.Text, 
                 minPrice, 
                 maxPrice,
                 null,
@@ -161,7 +161,7 @@ namespace Craigslist
             // decide whether we should land on shopwise page without search parameter or not
             if (this.TxtBoxSearch.Text != this.defaultSearchTextValue)
             {
-                uri = new Uri(string.Format("/Shopwise.xaml?searchText={0}", this.TxtBoxSearch.Text), UriKind.RelativeOrAbsolute);
+                uri = new Uri(string.Format("/Shopwise.xaml?searchText={0}", Uri.EscapeDataString(this.TxtBoxSearch.Text)), UriKind.RelativeOrAbsolute);
             }
             else
             {

@@ -65,6 +65,11 @@ namespace Craigslist.Tests
         public void ForSaleSearch_ShowsNoResultsAndUnreachableServerMessages()
         {
             OpenForSale();
+            Handset.Tap("Search");
+            Phone.Page<SearchResultsPage>();
+            Phone.Wait(() => Phone.Requests("craigslist.").LastOrDefault() == "http://newyork.craigslist.org/mnh/atq/index.rss");
+            Handset.Back();
+            Phone.Page<ForSaleSearch2>();
             Handset.Type("TxtBoxSearch", "zzzqqq");
             Handset.Tap("Search");
             Phone.Page<SearchResultsPage>();
