@@ -238,9 +238,7 @@ namespace Craigslist
 
         private void shopWiseEntry_Click(object sender, RoutedEventArgs e)
         {
-            // query is not URL-encoded here, so characters such as '&' or '#' in it would cut off
-            // searchText on the Shopwise page.
-            Uri detailsUri = new Uri(string.Format("/Shopwise.xaml?searchText={0}", query), UriKind.RelativeOrAbsolute);
+            Uri detailsUri = new Uri(string.Format("/Shopwise.xaml?searchText={0}", Uri.EscapeDataString(query)), UriKind.RelativeOrAbsolute);
             this.NavigationService.Navigate(detailsUri);
         }
 
@@ -340,11 +338,12 @@ namespace Craigslist
             try
             {
                 HttpWebRequest webRequest = (HttpWebRequest)ar.AsyncState;
-                HttpWebResponse response = (HttpWebResponse)webRequest.EndGetResponse(ar);
-                StreamReader streamReader = new StreamReader(response.GetResponseStream());
-
-                string results = streamReader.ReadToEnd();
-                this.Dispatcher.BeginInvoke(() => UpdateUIShop(results, false));
+                using (HttpWebResponse response = (HttpWebResponse)webRequest.EndGetResponse(ar))
+                using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
+                {
+                    string results = streamReader.ReadToEnd();
+                    this.Dispatcher.BeginInvoke(() => UpdateUIShop(results, false));
+                }
             }
             catch (Exception)
             {
@@ -382,8 +381,7 @@ namespace Craigslist
                 ProductResults value = e.AddedItems[0] as ProductResults;
                 string productID = value.ProductID;
                
-                // The name and product ID go into the URI unencoded.
-                Uri detailsUri = new Uri(string.Format("/ShopwiseItemPivot.xaml?name={0}&productId={1}", value.Name, productID), UriKind.RelativeOrAbsolute);
+                Uri detailsUri = new Uri(string.Format("/ShopwiseItemPivot.xaml?name={0}&productId={1}", Uri.EscapeDataString(value.Name), productID), UriKind.RelativeOrAbsolute);
 
                  //"reset" selected index so that it can be selected later on!!!!
                  this.shopwiselistBox.SelectedItem = null;

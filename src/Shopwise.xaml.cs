@@ -66,11 +66,12 @@ namespace Craigslist
             try
             {
                 HttpWebRequest webRequest = (HttpWebRequest)ar.AsyncState;
-                HttpWebResponse response = (HttpWebResponse)webRequest.EndGetResponse(ar);
-                StreamReader streamReader = new StreamReader(response.GetResponseStream());
-
-                string results = streamReader.ReadToEnd();
-                this.Dispatcher.BeginInvoke(() => UpdateUIShop(results));
+                using (HttpWebResponse response = (HttpWebResponse)webRequest.EndGetResponse(ar))
+                using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
+                {
+                    string results = streamReader.ReadToEnd();
+                    this.Dispatcher.BeginInvoke(() => UpdateUIShop(results));
+                }
             }
             catch (Exception)
             {
@@ -101,7 +102,7 @@ namespace Craigslist
                 ProductResults value = e.AddedItems[0] as ProductResults;
                 string productID = value.ProductID;
  
-                Uri detailsUri = new Uri(string.Format("/ShopwiseItemPivot.xaml?name={0}&productId={1}", value.Name, productID), UriKind.RelativeOrAbsolute);
+                Uri detailsUri = new Uri(string.Format("/ShopwiseItemPivot.xaml?name={0}&productId={1}", Uri.EscapeDataString(value.Name), productID), UriKind.RelativeOrAbsolute);
 
                 this.listBox1.SelectedItem = null; //"reset" the selection so the same item can be picked again
                 this.NavigationService.Navigate(detailsUri); // navigate to the new "Pivot"

@@ -19,7 +19,8 @@ namespace Craigslist
     public partial class ShopwiseItemPivot : PhoneApplicationPage
     {
         /// <summary>
-        /// The lists live as long as the page instance, and every completed fetch appends to them.
+        /// Every completed fetch fills new lists, so a fetch that runs again does not repeat
+        /// entries.
         /// </summary>
         private List<productOffer> prodList = new List<productOffer>();
         private List<productDetails> prodDetailsList = new List<productDetails>();
@@ -65,19 +66,29 @@ namespace Craigslist
 
         private void onWebRequestComplete(IAsyncResult ar)
         {
-
-            HttpWebResponse response = ((HttpWebRequest)ar.AsyncState).EndGetResponse(ar) as HttpWebResponse;
-            StreamReader reader = new StreamReader(response.GetResponseStream());
-            string results = reader.ReadToEnd();
-            Dispatcher.BeginInvoke(() => UpdateUIItemResults(results));
+            try
+            {
+                using (HttpWebResponse response = ((HttpWebRequest)ar.AsyncState).EndGetResponse(ar) as HttpWebResponse)
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    string results = reader.ReadToEnd();
+                    Dispatcher.BeginInvoke(() => UpdateUIItemResults(results));
+                }
+            }
+            catch (Exception)
+            {
+                Dispatcher.BeginInvoke(() => showLoadingScreen(false));
+            }
         }
 
         private void UpdateUIItemResults(string data)
         {
-            // A parse error or a missing required element ends the update with nothing bound. If
-            // it happens before showLoadingScreen(false), the loading indicator stays up.
+            // A parse error or a missing required element ends the update with nothing bound, and
+            // the no-results message shows.
             try
             {
+                prodList = new List<productOffer>();
+                prodDetailsList = new List<productDetails>();
                 XNamespace ns = "urn:types.partner.api.shopping.com";
                 XDocument xml = XDocument.Parse(data);
                 String webUrl = "";
@@ -155,11 +166,6 @@ namespace Craigslist
                         this.prodList.Add(resultItem);
                     }
 
-                    showLoadingScreen(false);
-                    TxtNoResultsMessage.Visibility = prodList == null || prodList.Count() ==0 ? Visibility.Visible : Visibility.Collapsed;
-                    LBoxItems.ItemsSource = prodList;
-
-                    LBoxItems2.ItemsSource = prodDetailsList;
                     // iterCount reaches 1 on the first product, so only that product is shown.
                     if (iterCount == 1)
                     {
@@ -167,11 +173,16 @@ namespace Craigslist
                     }
                 }
 
-               
+                showLoadingScreen(false);
+                TxtNoResultsMessage.Visibility = prodList == null || prodList.Count() ==0 ? Visibility.Visible : Visibility.Collapsed;
+                LBoxItems.ItemsSource = prodList;
+
+                LBoxItems2.ItemsSource = prodDetailsList;
             }
             catch (Exception)
             {
-                
+                showLoadingScreen(false);
+                TxtNoResultsMessage.Visibility = Visibility.Visible;
             }
            
         }
@@ -197,7 +208,7 @@ namespace Craigslist
 
         /// <summary>
         /// This runs every time the reviews pivot is selected, so reviews are fetched again and
-        /// appended to reviewList.
+        /// replace reviewList.
         /// </summary>
         private void fetchReview()
         {
@@ -210,92 +221,110 @@ namespace Craigslist
 
         private void onReviewRequestComplete(IAsyncResult ar)
         {
-
-            HttpWebResponse response = ((HttpWebRequest)ar.AsyncState).EndGetResponse(ar) as HttpWebResponse;
-            StreamReader reader = new StreamReader(response.GetResponseStream());
-            string results = reader.ReadToEnd();
-            Dispatcher.BeginInvoke(() => UpdateReviewsUI(results));
+            try
+            {
+                using (HttpWebResponse response = ((HttpWebRequest)ar.AsyncState).EndGetResponse(ar) as HttpWebResponse)
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    string results = reader.ReadToEnd();
+                    Dispatcher.BeginInvoke(() => UpdateReviewsUI(results));
+                }
+            }
+            catch (Exception)
+            {
+                Dispatcher.BeginInvoke(() => showLoadingScreen(false));
+            }
         }
 
         private void UpdateReviewsUI(string data)
         {
-            XNamespace ns = "urn:types.partner.api.shopping.com";
-            XDocument xml = XDocument.Parse(data);
-            var reviews = from item in xml.Descendants(ns + "product") select item;
-            int iterCount = 0;
-            int noOfResults = 0;
-
-            // iterCount stays 0, so every product in the response is walked and all their reviews
-            // go into one list.
-            foreach (XElement item in reviews)
+            // A malformed response or a review without one of the elements read below ends the
+            // update, and the loading indicator is hidden.
+            try
             {
-                string authorId = "";
-                string postDate = "";
-                string summary = "";
-                string pros = "";
-                string cons = "";
-                string review = "";
-                string fullReviewURL = "";
-                string overallRating = "";
+                reviewList = new List<productReview>();
+                XNamespace ns = "urn:types.partner.api.shopping.com";
+                XDocument xml = XDocument.Parse(data);
+                var reviews = from item in xml.Descendants(ns + "product") select item;
+                int iterCount = 0;
+                int noOfResults = 0;
 
-                string productName = item.Element(ns + "name").Value;
+                // iterCount stays 0, so every product in the response is walked and all their reviews
+                // go into one list.
+                foreach (XElement item in reviews)
+                {
+                    string authorId = "";
+                    string postDate = "";
+                    string summary = "";
+                    string pros = "";
+                    string cons = "";
+                    string review = "";
+                    string fullReviewURL = "";
+                    string overallRating = "";
 
-                foreach (XElement offers in item.Descendants(ns + "consumerReview"))
-                {                   
-                        authorId = offers.Element(ns + "authorID").Value;
-                        postDate = offers.Element(ns + "postDate").Value;
-                        summary = offers.Element(ns + "summary").Value;
-                        pros = offers.Element(ns + "pros").Value;
-                        cons = offers.Element(ns + "cons").Value;
-                        review = offers.Element(ns + "reviewContent").Value;
-                        fullReviewURL = offers.Element(ns + "fullReviewURL").Value;
-                        // The rating is reset for each review, so a review without a rating
-                        // element shows an empty rating.
-                        overallRating = "";
+                    string productName = item.Element(ns + "name").Value;
 
-                        // Only the "&#39;" entity becomes an apostrophe; reviewContent is left as
-                        // received.
-                        summary = summary.Replace("&#39;", "'");
-                        pros = pros.Replace("&#39;", "'");
-                        cons = cons.Replace("&#39;", "'");
+                    foreach (XElement offers in item.Descendants(ns + "consumerReview"))
+                    {                   
+                            authorId = offers.Element(ns + "authorID").Value;
+                            postDate = offers.Element(ns + "postDate").Value;
+                            summary = offers.Element(ns + "summary").Value;
+                            pros = offers.Element(ns + "pros").Value;
+                            cons = offers.Element(ns + "cons").Value;
+                            review = offers.Element(ns + "reviewContent").Value;
+                            fullReviewURL = offers.Element(ns + "fullReviewURL").Value;
+                            // The rating is reset for each review, so a review without a rating
+                            // element shows an empty rating.
+                            overallRating = "";
 
-                        XElement productReviewRating = (XElement)offers.Element(ns + "rating");
-                        if (productReviewRating != null)
-                        {
-                            overallRating = productReviewRating.Element(ns + "overallRating").Value;
-                        }
+                            // Only the "&#39;" entity becomes an apostrophe; reviewContent is left as
+                            // received.
+                            summary = summary.Replace("&#39;", "'");
+                            pros = pros.Replace("&#39;", "'");
+                            cons = cons.Replace("&#39;", "'");
 
-                        productReview revs = new productReview
-                        {                            
-                            authorID = authorId,
-                            postDate = postDate,
-                            summary = summary,
-                            pros = pros,
-                            cons = cons,
-                            reviewContent = review,
-                            fullReviewURL = fullReviewURL,
-                            overallRating = overallRating
-                        };
+                            XElement productReviewRating = (XElement)offers.Element(ns + "rating");
+                            if (productReviewRating != null)
+                            {
+                                overallRating = productReviewRating.Element(ns + "overallRating").Value;
+                            }
 
-                        // This counts reviews across all products. Zero changes the link text to
-                        // "No Reviews Found".
-                        noOfResults++;
+                            productReview revs = new productReview
+                            {                            
+                                authorID = authorId,
+                                postDate = postDate,
+                                summary = summary,
+                                pros = pros,
+                                cons = cons,
+                                reviewContent = review,
+                                fullReviewURL = fullReviewURL,
+                                overallRating = overallRating
+                            };
 
-                    this.reviewList.Add(revs);
-                }
+                            // This counts reviews across all products. Zero changes the link text to
+                            // "No Reviews Found".
+                            noOfResults++;
+
+                        this.reviewList.Add(revs);
+                    }
                 
-                LBoxItems3.ItemsSource = reviewList;
-                eopinions.Visibility = System.Windows.Visibility.Visible;
-                if (noOfResults == 0)
-                {
-                    eopinions.Content = "No Reviews Found";
+                    LBoxItems3.ItemsSource = reviewList;
+                    eopinions.Visibility = System.Windows.Visibility.Visible;
+                    if (noOfResults == 0)
+                    {
+                        eopinions.Content = "No Reviews Found";
+                    }
+                    if (iterCount == 1)
+                    {
+                        break;
+                    }
                 }
-                if (iterCount == 1)
-                {
-                    break;
-                }
+                showLoadingScreen(false);
             }
-            showLoadingScreen(false);
+            catch (Exception)
+            {
+                showLoadingScreen(false);
+            }
         }
 
       
@@ -325,7 +354,7 @@ namespace Craigslist
                 productOffer selectedProdOffer = e.AddedItems[0] as productOffer;
 
                 WebBrowserTask webBrowserTask = new WebBrowserTask();
-                webBrowserTask.URL = System.Net.HttpUtility.UrlEncode(selectedProdOffer.OfferUrl);
+                webBrowserTask.URL = selectedProdOffer.OfferUrl;
                 // Clearing the selection lets a second tap on the same item raise SelectionChanged
                 // again.
                 LBoxItems.SelectedItem = null;
@@ -350,7 +379,7 @@ namespace Craigslist
                 productReview selecteReview = e.AddedItems[0] as productReview;
 
                 WebBrowserTask webBrowserTask = new WebBrowserTask();
-                webBrowserTask.URL = System.Net.HttpUtility.UrlEncode(selecteReview.fullReviewURL);
+                webBrowserTask.URL = selecteReview.fullReviewURL;
                 LBoxItems3.SelectedItem = null;
                 webBrowserTask.Show();
             }
@@ -382,7 +411,7 @@ namespace Craigslist
         private void Amazon_Click(object sender, RoutedEventArgs e)
         {
             WebBrowserTask webBrowserTask = new WebBrowserTask();
-            webBrowserTask.URL = System.Net.HttpUtility.UrlEncode("http://www.epinions.com/");
+            webBrowserTask.URL = "http://www.epinions.com/";
 
             webBrowserTask.Show();
         }

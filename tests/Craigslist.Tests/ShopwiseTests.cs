@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Tasks;
@@ -56,7 +57,7 @@ namespace Craigslist.Tests
             Phone.Page<ShopwiseItemPivot>();
             WaitFor("[1] image " + Img + "store/outdoor-outlet.gif | Outdoor Outlet | $429.99");
             Handset.Pick("LBoxItems", 1);
-            Assert.Equal("http%3A%2F%2Fwww.shop.example%2Foffer%2Fp2001%2Foutdoor-outlet", Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
+            Assert.Equal("http://www.shop.example/offer/p2001/outdoor-outlet", Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
 
             Handset.Pick("pivot1", 1);
             Assert.Contains("[0] 21-Speed Road Bike | Road bike with a light aluminum frame", Handset.Describe());
@@ -72,7 +73,12 @@ namespace Craigslist.Tests
             Assert.Contains("[0] Fast and light | 5 | 2026-08-11 | Light frame, smooth shifting | Hard seat", Handset.Describe());
             Assert.Equal("Reviews from Epinions", Phone.Find<ContentControl>("eopinions").Content);
             Handset.Pick("LBoxItems3", 0);
-            Assert.Equal("http%3A%2F%2Fwww.shop.example%2Freview%2Fp2001%2F1", Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
+            Assert.Equal("http://www.shop.example/review/p2001/1", Assert.IsType<WebBrowserTask>(Handset.Tasks.Last()).URL);
+            var reviews = Phone.Find<ListBox>("LBoxItems3").ItemsSource;
+            Handset.Pick("pivot1", 0);
+            Handset.Pick("pivot1", 2);
+            Phone.Wait(() => Phone.Find<ListBox>("LBoxItems3").ItemsSource != reviews);
+            Assert.Equal(2, Phone.Find<ListBox>("LBoxItems3").ItemsSource.Cast<object>().Count());
 
             Handset.Back();
             Phone.Page<Shopwise>();
@@ -80,6 +86,24 @@ namespace Craigslist.Tests
             Phone.Page<ShopwiseItemPivot>();
             Handset.Pick("pivot1", 2);
             Phone.Wait(() => (string)Phone.Find<ContentControl>("eopinions").Content == "No Reviews Found");
+
+            Handset.Back();
+            Phone.Page<Shopwise>();
+            var proxy = WebRequest.DefaultWebProxy;
+            try
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+                Handset.Pick("listBox1", 0);
+                Phone.Page<ShopwiseItemPivot>();
+                Phone.Wait(() => !Shown("loadText"));
+                Handset.Pick("pivot1", 2);
+                Phone.Wait(() => !Shown("loadText"));
+                Assert.Null(Handset.Crash);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
         }
 
         [Fact]
@@ -94,8 +118,16 @@ namespace Craigslist.Tests
             Phone.Page<Shopwise>();
             WaitFor("Bike Cable Lock");
             Assert.Equal(before + 1, Phone.Requests("searchterm=bike").Length);
+            Handset.Back();
+            Handset.Type("TxtBoxSearch", "cable & lock");
+            Handset.Tap("Compare prices");
+            Phone.Page<Shopwise>();
+            Phone.Wait(() => Shown("TxtNoResultsMessage"));
+            Assert.Equal("cable & lock", Phone.Find<TextBox>("username").Text);
+            Assert.Single(Phone.Requests("searchterm=cable+%26+lock"));
 
             Handset.Back();
+            Handset.Type("TxtBoxSearch", "bike");
             Handset.Tap("button1");
             Phone.Page<SearchResultsPage>();
             Handset.Pick("resultsPivot", 1);
