@@ -32,7 +32,7 @@ namespace Craigslist
 
             // Upper bound for paging in ItemDetailsPage, equal to the bookmark count at
             // construction time.
-            ItemDetailsPage.maxIndex = Bookmark.Items.Count<BookmarkItem>();
+            ItemDetailsPage.maxIndex = Bookmark.Items.Count;
 
             // Update the visibility of the NoResultsMessage
             UpdateNoItemsMessage();

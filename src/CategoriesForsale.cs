@@ -24,14 +24,14 @@ namespace Craigslist
         public static Category Get(string name)
         {
             var items = Get();
-            return items.Cast<Category>().Where(c => c.Name == name).FirstOrDefault();
+            return items.Where(c => c.Name == name).FirstOrDefault();
         }
 
         /// <summary>Get the name of the item value given by searchKey</summary>
         public static string GetCategoryNameBySearchKey(string searchKey)
         {
             var items = Get();
-            return (from c in items.Cast<Category>() where c.SearchKey == searchKey select c.Name).FirstOrDefault();
+            return (from c in items where c.SearchKey == searchKey select c.Name).FirstOrDefault();
         }
 
         /// <summary>

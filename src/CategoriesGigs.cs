@@ -22,13 +22,13 @@ namespace Craigslist
         public static Category Get(string name)
         {
             var values = Get();
-            return values.Cast<Category>().Where(c => c.Name == name).FirstOrDefault();
+            return values.Where(c => c.Name == name).FirstOrDefault();
         }
 
         public static string GetCategoryNameBySearchKey(string searchKey)
         {
             var values = Get();
-            return values.Cast<Category>().Where(c => c.SearchKey == searchKey).Select(c => c.Name).FirstOrDefault();
+            return values.Where(c => c.SearchKey == searchKey).Select(c => c.Name).FirstOrDefault();
         }
         /// <summary>
         /// The CSV file is read only once. Each row needs at least two columns, the name and then

@@ -24,14 +24,14 @@ namespace Craigslist
             var items = CategoriesJobs.Get();
 
             // Null for an unknown name; the first match wins when names repeat.
-            return items.Cast<Category>().Where(c => c.Name == name).FirstOrDefault();
+            return items.Where(c => c.Name == name).FirstOrDefault();
         }
 
         public static string GetCategoryNameBySearchKey(string searchKey)
         {
             var items = CategoriesJobs.Get();
 
-            return items.Cast<Category>().Where(c => c.SearchKey == searchKey).Select(c => c.Name).FirstOrDefault();
+            return items.Where(c => c.SearchKey == searchKey).Select(c => c.Name).FirstOrDefault();
         }
 
         static IList<IList<string>> itemsList = null;

@@ -33,13 +33,13 @@ namespace Craigslist
         {
             var items = Get();
             // Exact, case-sensitive name match. Returns null when nothing matches.
-            return items.Cast<Category>().Where(c => (c.Name == name)).FirstOrDefault();
+            return items.Where(c => (c.Name == name)).FirstOrDefault();
         }
 
         public static string GetCategoryNameBySearchKey(string searchKey)
         {
             var items = Get();
-            return items.Cast<Category>().Where(c => (c.SearchKey == searchKey)).Select(c => c.Name).FirstOrDefault();
+            return items.Where(c => (c.SearchKey == searchKey)).Select(c => c.Name).FirstOrDefault();
         }
 
         static IEnumerable<Category> Load()

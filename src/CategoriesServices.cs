@@ -16,14 +16,13 @@ namespace Craigslist
         public static Category Get(string name)
         {
             var cats = Get();
-            return cats.Cast<Category>().Where(c => c.Name == name).FirstOrDefault();
+            return cats.Where(c => c.Name == name).FirstOrDefault();
         }
 
         public static string GetCategoryNameBySearchKey(string searchKey)
         {
             var cats = Get();
             return cats
-                .Cast<Category>()
                 .Where(c => c.SearchKey == searchKey)
                 .Select(c => c.Name).FirstOrDefault();
         }

@@ -140,7 +140,7 @@ namespace Craigslist
             }
             else
             {
-                shopWiseResultsLocation = new Uri(string.Format("/Shopwise.xaml"), UriKind.RelativeOrAbsolute);
+                shopWiseResultsLocation = new Uri("/Shopwise.xaml", UriKind.RelativeOrAbsolute);
             }
             base.NavigationService.Navigate(shopWiseResultsLocation);
 

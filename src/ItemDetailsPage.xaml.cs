@@ -525,7 +525,7 @@ namespace Craigslist
 
         private void ApplicationBarBookmarkButton_Click(object sender, EventArgs e)
         {
-            Bookmark.Add(new Uri(string.Format("{0}", itemLink), UriKind.RelativeOrAbsolute));
+            Bookmark.Add(new Uri(itemLink, UriKind.RelativeOrAbsolute));
             ApplicationBarIconButton button = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
             button.IsEnabled = false;
         }

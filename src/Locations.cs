@@ -24,24 +24,24 @@ namespace Craigslist
 
         public static IEnumerable<string> GetCountries()
         {
-            return LocationItems.Cast<Location>().Select(l => l.Country).Distinct();
+            return LocationItems.Select(l => l.Country).Distinct();
         }
 
         public static IEnumerable<string> GetLocalisations(string country)
         {
             // Distinct, because several rows may share a localisation within one country.
-            return LocationItems.Cast<Location>().Where(l => country == l.Country).Select(l => l.Localisation).Distinct();
+            return LocationItems.Where(l => country == l.Country).Select(l => l.Localisation).Distinct();
         }
 
         public static Location GetLocation(string country, string localisation)
         {
             // Null when nothing matches, so callers reading SearchKey will throw.
-            return LocationItems.Cast<Location>().Where(l => l.Country == country && l.Localisation == localisation).FirstOrDefault();
+            return LocationItems.Where(l => l.Country == country && l.Localisation == localisation).FirstOrDefault();
         }
 
         public static string GetLocalisationBySearchKey(string searchKey)
         {
-            return LocationItems.Cast<Location>().Where(l => l.SearchKey == searchKey).Select(l => l.Localisation).FirstOrDefault();
+            return LocationItems.Where(l => l.SearchKey == searchKey).Select(l => l.Localisation).FirstOrDefault();
         }
     }
 }

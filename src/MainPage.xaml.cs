@@ -265,14 +265,14 @@ namespace Craigslist
 
             else if (choice.Content.ToString() == "Shopwise")
             {
-                Uri uri = new Uri(String.Format("/Shopwise.xaml"), UriKind.RelativeOrAbsolute);
+                Uri uri = new Uri("/Shopwise.xaml", UriKind.RelativeOrAbsolute);
                 NavigationService.Navigate(uri);
             }
 
 
             else if (choice.Content.ToString() == "gigs")
             {
-                Uri uri = new Uri(String.Format("/GigsSearch.xaml"), UriKind.RelativeOrAbsolute);
+                Uri uri = new Uri("/GigsSearch.xaml", UriKind.RelativeOrAbsolute);
                 NavigationService.Navigate(uri);
             }
             // Index 7 is the collapsed, empty item. Its text matches no branch, so this reset does

@@ -165,7 +165,7 @@ namespace Craigslist
             }
             else
             {
-                uri = new Uri(string.Format("/Shopwise.xaml"), UriKind.RelativeOrAbsolute);
+                uri = new Uri("/Shopwise.xaml", UriKind.RelativeOrAbsolute);
             }
             NavigationService.Navigate(uri);
         }

@@ -218,7 +218,7 @@ namespace Craigslist
 
                     ItemDetailsPage.SyndicationItem = value; // Pass it to the ItemDetailsPage class static item
                     ItemDetailsPage.originUri = this.searchUri; // pass back the URL of this search result page.
-                    string itemLink = (string)value.Links;
+                    string itemLink = value.Links;
                     // The link is encoded because it is itself a URL carried inside a query-string
                     // value.
                     string UrlEncodedItemLink = HttpUtility.UrlEncode(itemLink);

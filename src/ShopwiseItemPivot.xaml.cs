@@ -56,7 +56,7 @@ namespace Craigslist
             productId = NavigationContext.QueryString["productId"];
             
 
-            string url = string.Format("http://shopapi.example/shopcom_pidoffer.php?pid=" + productId);
+            string url = "http://shopapi.example/shopcom_pidoffer.php?pid=" + productId;
             HttpWebRequest request = HttpWebRequest.Create(new Uri(url)) as HttpWebRequest;
             // The callback runs off the UI thread. The response string is handed to the UI thread
             // through Dispatcher.BeginInvoke because controls can only be touched there.
@@ -142,7 +142,7 @@ namespace Craigslist
                         // basePrice and offerURL are required, while store is optional.
                         string basePrice = offers.Element(ns + "basePrice").Value;
                         string offerUrl = offers.Element(ns + "offerURL").Value;
-                        XElement storeInfo = (XElement)offers.Element(ns + "store");
+                        XElement storeInfo = offers.Element(ns + "store");
                         // storeName and sLogo are declared per product, so an offer without store
                         // info keeps the previous offer's store values.
                         if (storeInfo != null)
@@ -212,7 +212,7 @@ namespace Craigslist
         /// </summary>
         private void fetchReview()
         {
-            string url = string.Format("http://shopapi.example/shopcom_reviews.php?pid=" + productId);
+            string url = "http://shopapi.example/shopcom_reviews.php?pid=" + productId;
             HttpWebRequest request = HttpWebRequest.Create(new Uri(url)) as HttpWebRequest;
             request.BeginGetResponse(onReviewRequestComplete, request);
             showLoadingScreen(true);
@@ -283,7 +283,7 @@ namespace Craigslist
                             pros = pros.Replace("&#39;", "'");
                             cons = cons.Replace("&#39;", "'");
 
-                            XElement productReviewRating = (XElement)offers.Element(ns + "rating");
+                            XElement productReviewRating = offers.Element(ns + "rating");
                             if (productReviewRating != null)
                             {
                                 overallRating = productReviewRating.Element(ns + "overallRating").Value;
