@@ -147,15 +147,14 @@ namespace Craigslist
             // With 12 items and a length of 10, the last 2 are removed. These are the oldest,
             // since new ones are added at the front.
             int numberOfItemsToRemove = ItemBMColl.Count - Settings.BookmarkListLength;
-            int NOITR = numberOfItemsToRemove;
 
-            if (NOITR > 0)
+            if (numberOfItemsToRemove > 0)
             {
-                while (NOITR > 0)
+                while (numberOfItemsToRemove > 0)
                 {
                     ItemBMColl.RemoveAt(ItemBMColl.Count - 1);
                     XDoc.Root.Elements("item").Last().Remove();
-                    NOITR -= 1;
+                    numberOfItemsToRemove -= 1;
                 }
                 return true;
             }

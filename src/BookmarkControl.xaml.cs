@@ -80,10 +80,6 @@ namespace Craigslist
             if (e.AddedItems.Count > 0)
             {
                 BookmarkItem fav = (BookmarkItem)e.AddedItems[0];
-                Uri u = fav.Uri;
-
-                string s = u.ToString();
-
 
                 // Taken again from the bookmarks, so that fullItemList has the same order and count
                 // as the list box.
@@ -96,7 +92,7 @@ namespace Craigslist
                 ItemDetailsPage.itemDate_IDP = fav.DatePosted;
                 ItemDetailsPage.originUri = new Uri("/FavroiteBrowse.xaml", UriKind.Relative);
 
-                Uri uri = new Uri(String.Format("/ItemDetailsPage.xaml?itemLink={0}&SelectedIndex={1}", s, LBoxItemsBookmark.SelectedIndex), UriKind.Relative);
+                Uri uri = new Uri(String.Format("/ItemDetailsPage.xaml?itemLink={0}&SelectedIndex={1}", fav.Uri, LBoxItemsBookmark.SelectedIndex), UriKind.Relative);
 
                 NavigationService.Navigate(uri);
 

@@ -34,7 +34,7 @@ namespace Craigslist
                     val = readLine.Substring(StartPos, CommaPos - StartPos);
                     val = val.Trim(new Char[] { '"' });
                     Row.Add(val);
-                    StartPos = CommaPos = CommaPos + 1;
+                    StartPos = CommaPos + 1;
                     CommaPos = readLine.IndexOf(',', StartPos);
                 }
 

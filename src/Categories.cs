@@ -56,8 +56,7 @@ namespace Craigslist
 
         public static string CreateShopwiseUri()
         {
-            string uri = string.Format("http://shop-search.example/shopcom_keysrch.php?searchterm={0}", System.Net.HttpUtility.UrlEncode(searchString));
-            return uri;
+            return string.Format("http://shop-search.example/shopcom_keysrch.php?searchterm={0}", System.Net.HttpUtility.UrlEncode(searchString));
         }
 
         /// <summary>
@@ -78,7 +77,6 @@ namespace Craigslist
 
                 var queriedInds = from ind in oDoc.Descendants(ns + "product")
                                   select ind;
-                int count = 0;
                 foreach (var inds in queriedInds)
                 {
                     imgSrc1 = "";
@@ -119,8 +117,6 @@ namespace Craigslist
                         ProductID = prodId
                     };
                     prodList.Add(o);
-
-                    count++;
                 }
             }
             catch (Exception)
@@ -240,8 +236,6 @@ namespace Craigslist
             int diff = ItemColl.Count - Settings.SearchHistoryLength;
             if (diff > 0)
             {
-                var elements = XDoc.Root.Elements();
-
                 for (; diff > 0; diff--)
                 {
                     ItemColl.RemoveAt(ItemColl.Count - 1);

@@ -44,9 +44,7 @@ namespace Craigslist
                 itemsList = CSVReader.Read("jobs_categories_mapping.csv");
             }
 
-            var rows = itemsList;
-
-            foreach (var row in rows)
+            foreach (var row in itemsList)
             {
                 // Only the first two columns are used; each row needs at least two.
                 yield return new Category(row[0], row[1]);

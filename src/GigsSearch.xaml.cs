@@ -28,8 +28,6 @@ namespace Craigslist
 
             BtnCategory.DataContext = categories.ElementAt(0);
 
-            var phoneBackgroundBrush = this.Resources["PhoneBackgroundColor"];
-
             this.Loaded += this.SearchControl_Loaded;
 
             // Setting these raises their Checked handlers, which leave gigType empty and
@@ -73,12 +71,10 @@ namespace Craigslist
         {
             string key = (BtnCategory.DataContext as Category).SearchKey;
 
-            string queryString = "";
-
             Location location = Locations.GetLocation(
                 Settings.Country, Settings.Location);
 
-            queryString = String.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&addThree={4}&hasPic={5}&searchType={6}&srchCat={7}", 
+            string queryString = String.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&addThree={4}&hasPic={5}&searchType={6}&srchCat={7}", 
                     location.SearchKey, key, location.subareaPostKey, HttpUtility.UrlEncode(TxtBoxSearch.Text), gigType, 
                     hasImage.IsChecked.GetValueOrDefault() && hasImage.IsChecked.HasValue ? "1" : "0", searchType, "gigs");
 

@@ -52,7 +52,6 @@ namespace Craigslist
 
         private void GestureListenerFlick(object sender, FlickGestureEventArgs e)
         {
-            TransitionElement inTransition = null;
             // Any flick, in any direction, advances to the next image. Past the last image it
             // wraps to the first: with 3 images the index goes 2, then 3, then 0.
             imageIndex++;
@@ -63,7 +62,7 @@ namespace Craigslist
             showCount.Text = "showing " + (imageIndex + 1).ToString() + " of " + imageTotalCount + " images";
 
             // transition next image in
-            inTransition = this.TransitionElement("SlideLeftFadeIn");
+            TransitionElement inTransition = this.TransitionElement("SlideLeftFadeIn");
 
             // The slide is played on the frame's current page, which is this page while it is on
             // screen.

@@ -383,8 +383,7 @@ namespace Craigslist
                // Index must be restored before this line; ElementAt throws if it is outside the
                // stored list.
                SyndicationItem = fullItemList.ElementAt(currentIndex);
-               string itemLinkRef = SyndicationItem.Links;
-               itemLink = HttpUtility.UrlDecode(itemLinkRef);
+               itemLink = HttpUtility.UrlDecode(SyndicationItem.Links);
 
             }
         }
@@ -478,17 +477,14 @@ namespace Craigslist
                 {
                     ItemDetailClass idc = fullItemList.ElementAt(currentIndex);
                     SyndicationItem = idc;
-                    string itemLinkRef = idc.Links;
-                    itemLink = HttpUtility.UrlDecode(itemLinkRef);
+                    itemLink = HttpUtility.UrlDecode(idc.Links);
                 }
                 else
                 {
                     // In bookmark mode the index walks Bookmark.Items, and the stored title, HTML,
                     // email and date are shown without reading the feed list.
                     BookmarkItem bookmarkItem = Bookmark.Items.ElementAt(currentIndex);
-                    Uri uri = bookmarkItem.Uri;
-                    string uriString = uri.ToString();
-                    itemLink = HttpUtility.UrlDecode(uriString);
+                    itemLink = HttpUtility.UrlDecode(bookmarkItem.Uri.ToString());
                     usePreSetValues = true;
 
                     itemTitle_IDP = bookmarkItem.Title;
@@ -506,8 +502,7 @@ namespace Craigslist
                 ApplicationBarIconButton button = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
                 button.IsEnabled = !usePreSetValues;
 
-                TransitionElement te = null;
-                te = TransitionElement("SlideLeftFadeIn");
+                TransitionElement te = TransitionElement("SlideLeftFadeIn");
                 var phoneApp = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
                 ITransition transition = te.GetTransition(phoneApp);
 
@@ -551,15 +546,12 @@ namespace Craigslist
                 {
                     ItemDetailClass idc = fullItemList.ElementAt(currentIndex);
                     SyndicationItem = idc;
-                    string itemLinkRef = idc.Links;
-                    itemLink = HttpUtility.UrlDecode(itemLinkRef);
+                    itemLink = HttpUtility.UrlDecode(idc.Links);
                 }
                 else
                 {
                     BookmarkItem bookmarkItem = Bookmark.Items.ElementAt(currentIndex);
-                    Uri uri = bookmarkItem.Uri;
-                    string uriString = uri.ToString();
-                    itemLink = HttpUtility.UrlDecode(uriString);
+                    itemLink = HttpUtility.UrlDecode(bookmarkItem.Uri.ToString());
                     usePreSetValues = true;
 
                     itemTitle_IDP = bookmarkItem.Title;
@@ -574,8 +566,7 @@ namespace Craigslist
                 ApplicationBarIconButton button = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
                 button.IsEnabled = !usePreSetValues;
 
-                TransitionElement te = null;
-                te = TransitionElement("SlideRightFadeIn");
+                TransitionElement te = TransitionElement("SlideRightFadeIn");
                 var phoneApp = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
                 ITransition transition = te.GetTransition(phoneApp);
 
@@ -595,9 +586,8 @@ namespace Craigslist
         /// </summary>
         private TransitionElement TransitionElement(string mode)
         {
-            TransitionElement te = null;
             SlideTransitionMode mode2 = (SlideTransitionMode)Enum.Parse(typeof(SlideTransitionMode), mode, false);
-            te = new SlideTransition()
+            TransitionElement te = new SlideTransition()
             {
                 Mode = mode2
             };
@@ -612,7 +602,6 @@ namespace Craigslist
             {
                 // The image page is given only the index, so it must read the same image list this
                 // page set.
-                Uri selectedUri = imageUriList.ElementAt(selectedIndex);
                 Uri imageLink = new Uri(string.Format("/ImagePage.xaml?index={0}", selectedIndex), UriKind.RelativeOrAbsolute);
                 NavigationService.Navigate(imageLink);
             }

@@ -18,7 +18,6 @@ namespace Craigslist
             var item = CategoriesJobs.Get();
             // The first category is the default, so the category list must not be empty.
             BtnCategory.DataContext = item.ElementAt(0);
-            var backgroundBrush = Resources["PhoneBackgroundColor"];
             Loaded += SearchControl_Loaded;
             entire.IsChecked = true;        // default to all fields checked
         }
@@ -53,12 +52,11 @@ namespace Craigslist
             // BtnCategory.DataContext must hold a Category here, or this line throws.
             string category = (BtnCategory.DataContext as Category).SearchKey;
 
-            var postKey = "";
             var location = Locations.GetLocation(Settings.Country, Settings.Location);
             // Argument order must match the numbered placeholders. Unchecked filters give empty
             // values, and hasPic is always "0".
             var url = "/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&addOne={4}&addTwo={5}&addThree={6}&addFour={7}&addFive={8}&hasPic={9}&searchType={10}&srchCat={11}";
-            postKey = String.Format(url,
+            var postKey = String.Format(url,
                 location.SearchKey,            // 0
                 category,           // 1    
                 location.subareaPostKey,   // 2

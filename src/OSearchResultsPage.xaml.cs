@@ -169,8 +169,6 @@ namespace Craigslist
             //// Add to Click History
             SearchHistory.Add(e.Uri);
 
-            string StrToConvert = query + "|" + categoryName + "|" + Settings.Location;
-
 
             // Set a title for Search Page
             resultsPivot.Title = query;
@@ -287,7 +285,7 @@ namespace Craigslist
                 ItemDetailsPage.usePreSetValues = false;
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 TxtExceptionMessage.Visibility = Visibility.Visible;
             }
@@ -326,9 +324,6 @@ namespace Craigslist
                 // The link is encoded because it is carried inside the query string of the next
                 // Uri.
                 string encodedUri = System.Net.HttpUtility.UrlEncode(sUri);
-                string title = itemClass.Title;
-                string html = itemClass.Summary;
-                string date = itemClass.PostedDate;
                 Uri uri = new Uri(String.Format("/ItemDetailsPage.xaml?itemLink={0}&SelectedIndex={1}",
                     encodedUri, itemIndex), UriKind.RelativeOrAbsolute);
                 this.NavigationService.Navigate(uri);

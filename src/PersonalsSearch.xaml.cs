@@ -32,8 +32,6 @@ namespace Craigslist
             IEnumerable<Category> categories = CategoriesPersonals.Get();
             BtnCategory.DataContext = categories.ElementAt(0);
 
-            var color = Resources["PhoneBackgroundColor"];
-
             // Loaded fires again when the user navigates back from the category picker, so the
             // category is refreshed there rather than here.
             Loaded += SearchControl_Loaded;
@@ -114,10 +112,8 @@ namespace Craigslist
             // The placeholder text is mapped back to "" below, so an untouched age box sends an
             // empty minPrice or maxPrice.
             var category = (BtnCategory.DataContext as Category);
-            string searchCat = category.SearchKey;
             string minPrice = TxtBoxMin.Text;
             string maxPrice = TxtBoxMax.Text;
-            string url = "";
             Location loc = Locations.GetLocation(Settings.Country, Settings.Location);
 
             if (minPrice == defaultMinPriceTextValue)
@@ -148,7 +144,7 @@ namespace Craigslist
 
             // The age limits travel in the minPrice/maxPrice parameters, and srchCat "pers" marks
             // the search as coming from this page.
-            url = string.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&minPrice={4}&maxPrice={5}&hasPic={6}&searchType={7}&srchCat={8}",
+            string url = string.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&minPrice={4}&maxPrice={5}&hasPic={6}&searchType={7}&srchCat={8}",
                 loc.SearchKey, category.SearchKey, loc.subareaPostKey, HttpUtility.UrlEncode(s_query), minPrice ?? string.Empty, maxPrice ?? string.Empty,
                 hasImage.IsChecked.GetValueOrDefault() ? "1" : "0", searchType, "pers");
             Uri uri = new Uri(url, UriKind.Relative);

@@ -26,7 +26,6 @@ namespace Craigslist
             InitializeComponent();
             IEnumerable<Category> categories = CategoriesForsale.Get();
             this.BtnCategory.DataContext = categories.ElementAt(1);
-            var s = this.Resources["PhoneBackgroundColor"];
             this.Loaded += new RoutedEventHandler(SearchControl_Loaded);
         }
 

@@ -80,8 +80,6 @@ namespace Craigslist
                     this.itemDisplayControl.LBoxItems.SelectionChanged += LBoxItems_SelectionChanged;
                     firstTime = false;
                 }
-
-                var isPro = Settings.craigsPro;
             }
         }
 
@@ -133,7 +131,6 @@ namespace Craigslist
 
                 // Only searches are recorded in the history; plain browsing is not.
                 SearchHistory.Add(e.Uri);
-                var queryStr = query + "|" + categoryName + "|" + Settings.Location;
                 this.resultsPivot.Title = query;
                 api.Search(location, category, subArea, query, minPrices, maxPrices, hasPic, searchType);
             }
@@ -222,9 +219,6 @@ namespace Craigslist
                     // The link is encoded because it is itself a URL carried inside a query-string
                     // value.
                     string UrlEncodedItemLink = HttpUtility.UrlEncode(itemLink);
-                    string productTitle = value.Title;
-                    string productDescription = value.Summary;
-                    string productPostedDate = value.PostedDate;
                     Uri detailsUri = new Uri(string.Format("/ItemDetailsPage.xaml" +
                                 "?itemLink={0}" +
                                 "&SelectedIndex={1}",

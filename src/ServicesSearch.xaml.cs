@@ -27,8 +27,6 @@ namespace Craigslist
             // read.
             BtnCategory.DataContext = categories.ElementAt(0);
 
-            var phoneBackgroundBrush = this.Resources["PhoneBackgroundColor"];
-
             this.Loaded += this.SearchControl_Loaded;
 
             entire.IsChecked = true;
@@ -73,8 +71,6 @@ namespace Craigslist
         {
             string key = (BtnCategory.DataContext as Category).SearchKey;
 
-            string queryString = "";
-
             Location location = Locations.GetLocation(
                 Settings.Country, Settings.Location);
 
@@ -83,7 +79,7 @@ namespace Craigslist
 
             // Services have no price or bedroom filters, so only the photo flag and search mode go
             // along with the text.
-            queryString = string.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&hasPic={4}&searchType={5}&srchCat={6}", 
+            string queryString = string.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&hasPic={4}&searchType={5}&srchCat={6}", 
                     location.SearchKey, key, location.subareaPostKey, System.Net.HttpUtility.UrlEncode(fullQuery), 
                     hasImage.IsChecked.GetValueOrDefault() && hasImage.IsChecked.HasValue ? "1" : "0", searchType, "serv");
 

@@ -47,7 +47,6 @@ namespace Craigslist
             cleanedTitle = cleanedTitle.Replace("&#9606;", "");
             cleanedTitle = cleanedTitle.Replace("&#10026;", "");
             cleanedTitle = cleanedTitle.Replace("&#9780;", "");
-            cleanedTitle = cleanedTitle.Replace("&#9830;", "");
             
             return cleanedTitle;
         }
