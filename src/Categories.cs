@@ -71,49 +71,49 @@ namespace Craigslist
                 prodList.Clear();
 
                 XNamespace ns = "urn:types.partner.api.shopping.com";
-                string imgSrc1 = "";
+                string reviewGifUrl = "";
 
                 var oDoc = XDocument.Parse(data);
 
-                var queriedInds = from ind in oDoc.Descendants(ns + "product")
-                                  select ind;
-                foreach (var inds in queriedInds)
+                var products = from product in oDoc.Descendants(ns + "product")
+                               select product;
+                foreach (var product in products)
                 {
-                    imgSrc1 = "";
-                    string title = inds.Element(ns + "name").Value;
+                    reviewGifUrl = "";
+                    string title = product.Element(ns + "name").Value;
                     string shortDesc = "";
 
-                    if (inds.Element(ns + "shortDescription") != null)
-                        shortDesc = inds.Element(ns + "shortDescription").Value;
+                    if (product.Element(ns + "shortDescription") != null)
+                        shortDesc = product.Element(ns + "shortDescription").Value;
 
-                    XElement cp = inds.Element(ns + "rating");
-                    if (cp != null)
+                    XElement rating = product.Element(ns + "rating");
+                    if (rating != null)
                     {
                         // The first sourceURL under rating is the review-stars image. Without a
                         // rating, the zero-stars image is used instead.
-                        var items = cp.Descendants(ns + "sourceURL");
+                        var items = rating.Descendants(ns + "sourceURL");
                         if (items != null && items.Count() > 0)
                         {
-                            imgSrc1 = items.First().Value;
+                            reviewGifUrl = items.First().Value;
                         }
                     }
-                    if (imgSrc1 == "")
-                        imgSrc1 = "http://img.shopping.com/sc/pr/sdc_stars_sm_0.gif";
+                    if (reviewGifUrl == "")
+                        reviewGifUrl = "http://img.shopping.com/sc/pr/sdc_stars_sm_0.gif";
 
                     // This takes the product's first sourceURL anywhere beneath it, which comes
                     // before any sourceURL inside rating only if the image element precedes rating
                     // in the document.
-                    var queriedInds2 = from ind2 in inds.Descendants(ns + "sourceURL")
-                                       select ind2;
-                    string imgSrc = queriedInds2.First().Value;
-                    string prodId = (string)inds.Attribute("id");
+                    var sourceUrls = from sourceUrl in product.Descendants(ns + "sourceURL")
+                                     select sourceUrl;
+                    string imgSrc = sourceUrls.First().Value;
+                    string prodId = (string)product.Attribute("id");
 
                     ProductResults o = new ProductResults
                     {
                         Name = title,
                         ImageSource = imgSrc,
                         shortDescription = shortDesc,
-                        reviewGifURL = imgSrc1,
+                        reviewGifURL = reviewGifUrl,
                         ProductID = prodId
                     };
                     prodList.Add(o);

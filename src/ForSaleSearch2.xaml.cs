@@ -12,7 +12,7 @@ namespace Craigslist
     public partial class ForSaleSearch2 : PhoneApplicationPage
     {
         // used to detect whether we are returning from category selection
-        private bool isReturningFromLocationSelection = false;
+        private bool isReturningFromCategorySelection = false;
         private string defaultSearchTextValue = "Enter search keyword";
 
         private string defaultMinPriceTextValue = "Min";
@@ -34,16 +34,16 @@ namespace Craigslist
             entire.IsChecked = true;
             // Loaded fires again each time the page is navigated back to, so the flag tells a
             // return from the picker apart from other loads.
-            Loaded += SearchControl_Loaded;
+            Loaded += ForSaleSearch2_Loaded;
         }
 
-        void SearchControl_Loaded(object sender, RoutedEventArgs e)
+        void ForSaleSearch2_Loaded(object sender, RoutedEventArgs e)
         {
-            if (this.isReturningFromLocationSelection)
+            if (this.isReturningFromCategorySelection)
             {
                 // The flag is cleared first so that a later Loaded does not apply the selection a
                 // second time.
-                this.isReturningFromLocationSelection = false;
+                this.isReturningFromCategorySelection = false;
 
                 // Null means the picker returned without a choice, and the current category is
                 // kept.
@@ -81,7 +81,7 @@ namespace Craigslist
         {
             // This is set before navigating so that Loaded on return reads
             // SelectValuePage.SelectedValue.
-            this.isReturningFromLocationSelection = true;
+            this.isReturningFromCategorySelection = true;
             string key = (string)BtnCategory.Content;
            
             (Application.Current.RootVisual as PhoneApplicationFrame).DataContext = from c in CategoriesForsale.Get() select c.Name;

@@ -28,7 +28,7 @@ namespace Craigslist
 
             BtnCategory.DataContext = categories.ElementAt(0);
 
-            this.Loaded += this.SearchControl_Loaded;
+            this.Loaded += this.GigsSearch_Loaded;
 
             // Setting these raises their Checked handlers, which leave gigType empty and
             // searchType at "A".
@@ -36,7 +36,7 @@ namespace Craigslist
             entire.IsChecked = true;
         }
 
-        private void SearchControl_Loaded(object sender, RoutedEventArgs e)
+        private void GigsSearch_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded also fires when coming back from the results page, so only a return from the
             // picker changes the category.
@@ -61,8 +61,8 @@ namespace Craigslist
 
             string val = (string)BtnCategory.Content;
 
-            var page = Application.Current.RootVisual as PhoneApplicationFrame;
-            page.DataContext = CategoriesGigs.Get().Select(c => c.Name);
+            var frame = Application.Current.RootVisual as PhoneApplicationFrame;
+            frame.DataContext = CategoriesGigs.Get().Select(c => c.Name);
 
             NavigationService.Navigate(SelectValuePage.CreateUri("", val));
         }

@@ -26,7 +26,7 @@ namespace Craigslist
             this.BtnCategory.DataContext = categories.ElementAt(0);
             IEnumerable<Category> brCategories = CategoriesBedrooms.Get();
             this.BtnBedRoom.DataContext = brCategories.ElementAt(0);
-            this.Loaded += new RoutedEventHandler(SearchControl_Loaded);
+            this.Loaded += new RoutedEventHandler(HousingSearch_Loaded);
 
             this.entire.IsChecked = true;
         }
@@ -37,7 +37,7 @@ namespace Craigslist
         /// The two return flags are checked independently, and each is cleared before its result is
         /// used.
         /// </summary>
-        private void SearchControl_Loaded(object sender, RoutedEventArgs e)
+        private void HousingSearch_Loaded(object sender, RoutedEventArgs e)
         {
             if (this.isReturningFromCategorySelection)
             {
@@ -133,8 +133,8 @@ namespace Craigslist
             if (maxPrice == defaultMaxPriceTextValue)
                 maxPrice = "";
 
-            var target1 = "/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&minPrice={4}&maxPrice={5}&bedrooms={6}&addTwo={7}&addThree={8}&hasPic={9}&searchType={10}&srchCat={11}";
-            var target = new Uri(string.Format(target1,
+            var targetFormat = "/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&minPrice={4}&maxPrice={5}&bedrooms={6}&addTwo={7}&addThree={8}&hasPic={9}&searchType={10}&srchCat={11}";
+            var target = new Uri(string.Format(targetFormat,
                 location.SearchKey,
                 category,
                 location.subareaPostKey,

@@ -503,8 +503,8 @@ namespace Craigslist
                 button.IsEnabled = !usePreSetValues;
 
                 TransitionElement te = TransitionElement("SlideLeftFadeIn");
-                var phoneApp = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
-                ITransition transition = te.GetTransition(phoneApp);
+                var currentPage = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
+                ITransition transition = te.GetTransition(currentPage);
 
                 // Stopped on completion so the page does not stay in the transition's end state.
                 transition.Completed += (object c, EventArgs d) =>
@@ -567,8 +567,8 @@ namespace Craigslist
                 button.IsEnabled = !usePreSetValues;
 
                 TransitionElement te = TransitionElement("SlideRightFadeIn");
-                var phoneApp = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
-                ITransition transition = te.GetTransition(phoneApp);
+                var currentPage = (PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content;
+                ITransition transition = te.GetTransition(currentPage);
 
                 transition.Completed += (object c, EventArgs d) =>
                 {
@@ -586,10 +586,10 @@ namespace Craigslist
         /// </summary>
         private TransitionElement TransitionElement(string mode)
         {
-            SlideTransitionMode mode2 = (SlideTransitionMode)Enum.Parse(typeof(SlideTransitionMode), mode, false);
+            SlideTransitionMode slideMode = (SlideTransitionMode)Enum.Parse(typeof(SlideTransitionMode), mode, false);
             TransitionElement te = new SlideTransition()
             {
-                Mode = mode2
+                Mode = slideMode
             };
             return te;
         }

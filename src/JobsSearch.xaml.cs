@@ -15,10 +15,10 @@ namespace Craigslist
         public JobsSearch()
         {
             InitializeComponent();
-            var item = CategoriesJobs.Get();
+            var categories = CategoriesJobs.Get();
             // The first category is the default, so the category list must not be empty.
-            BtnCategory.DataContext = item.ElementAt(0);
-            Loaded += SearchControl_Loaded;
+            BtnCategory.DataContext = categories.ElementAt(0);
+            Loaded += JobsSearch_Loaded;
             entire.IsChecked = true;        // default to all fields checked
         }
 
@@ -28,7 +28,7 @@ namespace Craigslist
         /// </summary>
         bool isReturningFromCategorySelection = false;
 
-        void SearchControl_Loaded(object sender, RoutedEventArgs e)
+        void JobsSearch_Loaded(object sender, RoutedEventArgs e)
         {
             // Only re-initialize if returning from category selection page
             if (isReturningFromCategorySelection)
@@ -55,8 +55,8 @@ namespace Craigslist
             var location = Locations.GetLocation(Settings.Country, Settings.Location);
             // Argument order must match the numbered placeholders. Unchecked filters give empty
             // values, and hasPic is always "0".
-            var url = "/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&addOne={4}&addTwo={5}&addThree={6}&addFour={7}&addFive={8}&hasPic={9}&searchType={10}&srchCat={11}";
-            var postKey = String.Format(url,
+            var format = "/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&addOne={4}&addTwo={5}&addThree={6}&addFour={7}&addFive={8}&hasPic={9}&searchType={10}&srchCat={11}";
+            var url = String.Format(format,
                 location.SearchKey,            // 0
                 category,           // 1    
                 location.subareaPostKey,   // 2
@@ -71,7 +71,7 @@ namespace Craigslist
                 "jobs"      /// 11
             );
 
-            var uri = new Uri(postKey, UriKind.Relative);
+            var uri = new Uri(url, UriKind.Relative);
             NavigationService.Navigate(uri);
         }
 

@@ -25,7 +25,7 @@ namespace Craigslist
         /// Static, so it survives page re-creation and the in-app report is sent at most once per
         /// process, unlike Settings.firstRun, which is saved and so holds across launches.
         /// </summary>
-        private static Boolean fistTime = true;
+        private static Boolean firstTime = true;
 
 
         // Constructor
@@ -113,8 +113,8 @@ namespace Craigslist
 
             else if (choice.Content.ToString() == "Upgrade to Full Version")
             {
-                MarketplaceDetailTask deta = new MarketplaceDetailTask();
-                deta.Show();
+                MarketplaceDetailTask marketplaceDetailTask = new MarketplaceDetailTask();
+                marketplaceDetailTask.Show();
             }
 
             else if (choice.Content.ToString() == "About/Feedback")
@@ -133,10 +133,10 @@ namespace Craigslist
                 // navigating.
                 if (choice.Content.ToString() == "personals")
                 {
-                    MessageBoxResult ress = MessageBox.Show("This section may include adult content not suitable for children under age of 18. By clicking OK  you agree that you are over 18yrs old. \nWhen replying to the personals ad, you will be directed to the ad in craigslist website- which will provide you the email address to reply to. \nDeveloper of this app is not responsible for any of the content displayed.", "WARNING", MessageBoxButton.OKCancel);
+                    MessageBoxResult res = MessageBox.Show("This section may include adult content not suitable for children under age of 18. By clicking OK  you agree that you are over 18yrs old. \nWhen replying to the personals ad, you will be directed to the ad in craigslist website- which will provide you the email address to reply to. \nDeveloper of this app is not responsible for any of the content displayed.", "WARNING", MessageBoxButton.OKCancel);
 
 
-                    if (ress == MessageBoxResult.Cancel)
+                    if (res == MessageBoxResult.Cancel)
                     {
 
                         return;
@@ -189,11 +189,11 @@ namespace Craigslist
             }
 
             // Sent once per process, separate from the first-run reports.
-            if (fistTime)
+            if (firstTime)
             {
                 var webRequest = (HttpWebRequest)WebRequest.Create(new Uri("http://app-site.example/craigs7Proinapp.html"));
                 webRequest.BeginGetResponse(onWebRequestComplete, webRequest);
-                fistTime = false;
+                firstTime = false;
             }
 
 

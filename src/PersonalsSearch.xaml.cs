@@ -34,14 +34,14 @@ namespace Craigslist
 
             // Loaded fires again when the user navigates back from the category picker, so the
             // category is refreshed there rather than here.
-            Loaded += SearchControl_Loaded;
+            Loaded += PersonalsSearch_Loaded;
             // Checking these raises their Checked handlers, which set searchType to "A" and clear
             // addSearchString.
             entire.IsChecked = true;
             all.IsChecked = true;
         }
 
-        private void SearchControl_Loaded(object sender, RoutedEventArgs e)
+        private void PersonalsSearch_Loaded(object sender, RoutedEventArgs e)
         {
             // The flag limits the lookup to returns from the category picker. Without it, any
             // earlier SelectedValue would overwrite the category on every load.
@@ -101,10 +101,10 @@ namespace Craigslist
             // way back.
             isReturningFromCategorySelection = true;
 
-            string listbox_selection = (string)BtnCategory.Content;
+            string currentValue = (string)BtnCategory.Content;
             (Application.Current.RootVisual as PhoneApplicationFrame).DataContext = CategoriesPersonals.Get().Select(c => c.Name);
 
-            NavigationService.Navigate(SelectValuePage.CreateUri(String.Empty, listbox_selection));
+            NavigationService.Navigate(SelectValuePage.CreateUri(String.Empty, currentValue));
         }
 
         private void button1_Click(object sender, RoutedEventArgs e)

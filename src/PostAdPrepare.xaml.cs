@@ -134,8 +134,8 @@ namespace Craigslist
 
                 // ToString is used because Content may be any object; a null Content would throw
                 // here.
-                string buffer = ((this.BtnLocation.Content).ToString());
-                if (buffer.IndexOf("-all") != -1)
+                string location = ((this.BtnLocation.Content).ToString());
+                if (location.IndexOf("-all") != -1)
                 {
                     this.locationWarn.Visibility = System.Windows.Visibility.Visible;
                     this.BtnSubmit.IsEnabled = false;

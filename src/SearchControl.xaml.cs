@@ -33,14 +33,14 @@ namespace Craigslist
         /// Loaded fires again each time the page comes back from SelectValuePage, so this flag
         /// tells a return from the picker apart from the first load.
         /// </summary>
-        bool isReturningFromLocationSelection = false;
+        bool isReturningFromCategorySelection = false;
         private void SearchControl_Loaded(object sender, RoutedEventArgs e)
         {
-            if (this.isReturningFromLocationSelection)
+            if (this.isReturningFromCategorySelection)
             {
                 // Cleared before reading the result, so a later Loaded that did not follow a
                 // picker visit leaves the category alone.
-                this.isReturningFromLocationSelection = false;
+                this.isReturningFromCategorySelection = false;
                 if (SelectValuePage.SelectedValue != null)
                 {
                     this.BtnCategory.DataContext = CategoriesForsale.Get(SelectValuePage.SelectedValue);
@@ -104,7 +104,7 @@ namespace Craigslist
         {
             // Set before navigating so the next Loaded applies SelectValuePage.SelectedValue to
             // the category button.
-            this.isReturningFromLocationSelection = true;
+            this.isReturningFromCategorySelection = true;
             string currentValue = BtnCategory.Content as string;
             PhoneApplicationFrame frame = (PhoneApplicationFrame)Application.Current.RootVisual;
             // The picker reads its list from the root frame's DataContext, so this must be set

@@ -9,14 +9,14 @@ namespace Craigslist
         {
             InitializeComponent();
 
-            Loaded += SearchHistroyPage_Loaded;
+            Loaded += SearchHistoryPage_Loaded;
         }
 
         /// <summary>
         /// The hosted control takes the page's NavigationService, which is only set after
         /// navigation to the page, so it is copied on Loaded.
         /// </summary>
-        private void SearchHistroyPage_Loaded(object sender, RoutedEventArgs e)
+        private void SearchHistoryPage_Loaded(object sender, RoutedEventArgs e)
         {
             this.SearchHistoryControl.NavigationService = this.NavigationService;
         }

@@ -27,12 +27,12 @@ namespace Craigslist
             // read.
             BtnCategory.DataContext = categories.ElementAt(0);
 
-            this.Loaded += this.SearchControl_Loaded;
+            this.Loaded += this.ServicesSearch_Loaded;
 
             entire.IsChecked = true;
         }
 
-        private void SearchControl_Loaded(object sender, RoutedEventArgs e)
+        private void ServicesSearch_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded also fires when coming back from the results page, so only a return from the
             // picker changes the category.
@@ -59,10 +59,10 @@ namespace Craigslist
 
             string val = (string)BtnCategory.Content;
 
-            var page = Application.Current.RootVisual as PhoneApplicationFrame;
+            var frame = Application.Current.RootVisual as PhoneApplicationFrame;
             // The picker reads its list from the frame's DataContext, so the services category
             // names must be set before navigating.
-            page.DataContext = CategoriesServices.Get().Select(c => c.Name);
+            frame.DataContext = CategoriesServices.Get().Select(c => c.Name);
 
             NavigationService.Navigate(SelectValuePage.CreateUri("", val));
         }

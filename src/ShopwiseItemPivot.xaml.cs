@@ -119,14 +119,14 @@ namespace Craigslist
                     // The product image is the third sourceURL under the product. With fewer than
                     // three, ElementAt throws into the catch.
                     XElement iData = imageData.ElementAt(2);
-                    string imageLogo = iData.Value;
+                    string productImage = iData.Value;
 
                     productDetails prodDetails = new productDetails
                     {
                         ProductName = productName,
                         Description = Description,
                         webLink = webUrl,
-                        ImageURL = imageLogo
+                        ImageURL = productImage
                     };
 
                     prodDetailsList.Add(prodDetails);
@@ -134,15 +134,15 @@ namespace Craigslist
                     // This product is the one the email and SMS buttons share.
                     selectedProduct = prodDetails;
 
-                    this.bckImage.Source = new BitmapImage(new Uri(imageLogo, UriKind.RelativeOrAbsolute));
+                    this.bckImage.Source = new BitmapImage(new Uri(productImage, UriKind.RelativeOrAbsolute));
 
                     iterCount++;
-                    foreach (XElement offers in item.Descendants(ns + "offer"))
+                    foreach (XElement offer in item.Descendants(ns + "offer"))
                     {
                         // basePrice and offerURL are required, while store is optional.
-                        string basePrice = offers.Element(ns + "basePrice").Value;
-                        string offerUrl = offers.Element(ns + "offerURL").Value;
-                        XElement storeInfo = offers.Element(ns + "store");
+                        string basePrice = offer.Element(ns + "basePrice").Value;
+                        string offerUrl = offer.Element(ns + "offerURL").Value;
+                        XElement storeInfo = offer.Element(ns + "store");
                         // storeName and sLogo are declared per product, so an offer without store
                         // info keeps the previous offer's store values.
                         if (storeInfo != null)
@@ -264,15 +264,15 @@ namespace Craigslist
 
                     string productName = item.Element(ns + "name").Value;
 
-                    foreach (XElement offers in item.Descendants(ns + "consumerReview"))
+                    foreach (XElement consumerReview in item.Descendants(ns + "consumerReview"))
                     {                   
-                            authorId = offers.Element(ns + "authorID").Value;
-                            postDate = offers.Element(ns + "postDate").Value;
-                            summary = offers.Element(ns + "summary").Value;
-                            pros = offers.Element(ns + "pros").Value;
-                            cons = offers.Element(ns + "cons").Value;
-                            review = offers.Element(ns + "reviewContent").Value;
-                            fullReviewURL = offers.Element(ns + "fullReviewURL").Value;
+                            authorId = consumerReview.Element(ns + "authorID").Value;
+                            postDate = consumerReview.Element(ns + "postDate").Value;
+                            summary = consumerReview.Element(ns + "summary").Value;
+                            pros = consumerReview.Element(ns + "pros").Value;
+                            cons = consumerReview.Element(ns + "cons").Value;
+                            review = consumerReview.Element(ns + "reviewContent").Value;
+                            fullReviewURL = consumerReview.Element(ns + "fullReviewURL").Value;
                             // The rating is reset for each review, so a review without a rating
                             // element shows an empty rating.
                             overallRating = "";
@@ -283,7 +283,7 @@ namespace Craigslist
                             pros = pros.Replace("&#39;", "'");
                             cons = cons.Replace("&#39;", "'");
 
-                            XElement productReviewRating = offers.Element(ns + "rating");
+                            XElement productReviewRating = consumerReview.Element(ns + "rating");
                             if (productReviewRating != null)
                             {
                                 overallRating = productReviewRating.Element(ns + "overallRating").Value;
@@ -376,10 +376,10 @@ namespace Craigslist
         {
             if (e.AddedItems.Count > 0)
             {
-                productReview selecteReview = e.AddedItems[0] as productReview;
+                productReview selectedReview = e.AddedItems[0] as productReview;
 
                 WebBrowserTask webBrowserTask = new WebBrowserTask();
-                webBrowserTask.URL = selecteReview.fullReviewURL;
+                webBrowserTask.URL = selectedReview.fullReviewURL;
                 LBoxItems3.SelectedItem = null;
                 webBrowserTask.Show();
             }
