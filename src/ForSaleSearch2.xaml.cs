@@ -150,7 +150,7 @@ namespace Craigslist
         {
             // Both radio buttons share this handler. If title is checked the type is "T",
             // otherwise "A".
-            if ((this.title.IsChecked == true))
+            if (this.title.IsChecked == true)
             {
                 searchType = "T";
                 return;

@@ -76,7 +76,7 @@ namespace Craigslist
 
             string queryString = String.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&addThree={4}&hasPic={5}&searchType={6}&srchCat={7}", 
                     location.SearchKey, key, location.subareaPostKey, HttpUtility.UrlEncode(TxtBoxSearch.Text), gigType, 
-                    hasImage.IsChecked.GetValueOrDefault() && hasImage.IsChecked.HasValue ? "1" : "0", searchType, "gigs");
+                    hasImage.IsChecked.GetValueOrDefault() ? "1" : "0", searchType, "gigs");
 
             var uri = new Uri(queryString, UriKind.Relative);
 
@@ -87,11 +87,11 @@ namespace Craigslist
         {
             // Checking any of the three pay buttons lands here; the "all" button falls to the last
             // branch and clears the filter.
-            if (pay.IsChecked.GetValueOrDefault() && pay.IsChecked.HasValue)
+            if (pay.IsChecked.GetValueOrDefault())
             {
                 gigType = "forpay";
             }
-            else if (nopay.IsChecked.GetValueOrDefault() && nopay.IsChecked.HasValue)
+            else if (nopay.IsChecked.GetValueOrDefault())
             {
                 gigType = "nopay";
             }
@@ -103,7 +103,7 @@ namespace Craigslist
 
         private void SearchText_RadioButton_Checked(object sender, RoutedEventArgs e)
         {
-            if (title.IsChecked.GetValueOrDefault() && title.IsChecked.HasValue)
+            if (title.IsChecked.GetValueOrDefault())
             {
                 searchType = "T";
             }

@@ -142,9 +142,9 @@ namespace Craigslist
                 minPrice ?? string.Empty,
                 maxPrice ?? string.Empty,
                 brCategory,
-                this.cats.IsChecked.GetValueOrDefault() == true ? "purrr" : string.Empty,
-                this.dogs.IsChecked.GetValueOrDefault() == true ? "wooof" : string.Empty,
-                this.hasImage.IsChecked.GetValueOrDefault() == true ? "1" : "0",
+                this.cats.IsChecked.GetValueOrDefault() ? "purrr" : string.Empty,
+                this.dogs.IsChecked.GetValueOrDefault() ? "wooof" : string.Empty,
+                this.hasImage.IsChecked.GetValueOrDefault() ? "1" : "0",
                 searchType,
                 "hous")
                 , UriKind.RelativeOrAbsolute);

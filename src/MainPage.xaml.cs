@@ -80,7 +80,7 @@ namespace Craigslist
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            base.OnNavigatedTo(e); ;
+            base.OnNavigatedTo(e);
         }
 
 

@@ -81,7 +81,7 @@ namespace Craigslist
             // along with the text.
             string queryString = string.Format("/OSearchResultsPage.xaml?location={0}&category={1}&subArea={2}&query={3}&hasPic={4}&searchType={5}&srchCat={6}", 
                     location.SearchKey, key, location.subareaPostKey, System.Net.HttpUtility.UrlEncode(fullQuery), 
-                    hasImage.IsChecked.GetValueOrDefault() && hasImage.IsChecked.HasValue ? "1" : "0", searchType, "serv");
+                    hasImage.IsChecked.GetValueOrDefault() ? "1" : "0", searchType, "serv");
 
             var uri = new Uri(queryString, UriKind.Relative);
 
@@ -90,7 +90,7 @@ namespace Craigslist
 
         private void SearchText_RadioButton_Checked(object sender, RoutedEventArgs e)
         {
-            if (title.IsChecked.GetValueOrDefault() && title.IsChecked.HasValue)
+            if (title.IsChecked.GetValueOrDefault())
             {
                 searchType = "T";
             }
